@@ -1,8 +1,5 @@
-using BelneLia.Ethylene.Simulation;
 using System.Xml;
-using CommonLib;
 using System.ComponentModel;
-using BelneLia.Ethylene.EDC.Units;
 using BelneLia.Ethylene.Common;
 using System.Globalization;
 

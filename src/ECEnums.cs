@@ -17,7 +17,8 @@ namespace BelneLia.Ethylene.Common
         /// one.
         /// </summary>
         Individual,
-        Global
+        Global,
+        Absolute
     }
 
     /// <summary>

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using BelneLia.Common.Library;
-using BelneLia.Ethylene.Common.Methods;
-using BelneLia.Ethylene.Common.MethodCallouts;
 
 namespace BelneLia.Ethylene.Common
 {

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Xml;
 using BelneLia.Common.Library;
 using System.Globalization;
-using BelneLia.Ethylene.Common.Methods;
-using BelneLia.Ethylene.Common.MethodCallouts;
 using System.ComponentModel;
 
 namespace BelneLia.Ethylene.Common

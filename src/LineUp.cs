@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Globalization;
 using BelneLia.Common.Library;
-using BelneLia.Ethylene.Common.Methods;
-using BelneLia.Ethylene.Common.MethodCallouts;
 
 namespace BelneLia.Ethylene.Common
 {

@@ -327,7 +327,7 @@ namespace BelneLia.Ethylene.Common
             _useOutOfProcessExe = useOutOfProcessExe;
             _pinaConversionFeedstock = feedstock;
 
-            if (_pinaConversionFeedstock.PinaAnalysis.Type == PinaType.None) return false;
+            if (_pinaConversionFeedstock.PinaAnalysis.Type == PinaType.Invalid) return false;
 
             return RunPinaToFullConversion();
         }
@@ -1180,7 +1180,7 @@ namespace BelneLia.Ethylene.Common
                                             else if (_outputs[param] < 0.0)
                                             {
                                                 resultSeverity = "Error";
-                                                _lastResultMsg = String.Format(CultureInfo.CurrentCulture, Properties.Resources.UnexpectedNegative, ECSupport.GetIOKeyByValue(_outputList, param), _outputs[param]);
+                                                _lastResultMsg = String.Format(CultureInfo.CurrentCulture, Properties.Resources.UnexpectedNegative, ECSupport.GetIOKeyByValue(_outputList, param + 1), _outputs[param]);
                                                 _lastResultCode = NEG_RESULT;
                                                 _lastResult = SpyroResult.Error;
                                                 allZeros = false;
@@ -1903,7 +1903,7 @@ namespace BelneLia.Ethylene.Common
 
                 if (String.Compare(spyroDir, folderName, true, CultureInfo.InvariantCulture) == 0) return;
 
-                string spycCaller = Support.RelativeFile(ass, "ATEthyleneSpyroCaller.exe");
+                string spycCaller = Support.RelativeFile(ass, "LanmeTiaSpyroCaller.exe");
                 string atCommonUI = Support.RelativeFile(ass, "ATCommonUI.dll");
                 string atEthyleneCommon = Support.RelativeFile(ass, "ATEthyleneCommon.dll");
                 string atEthyleneFB = Support.RelativeFile(ass, "ATEthyleneFurnaceBlock.dll");
@@ -1911,7 +1911,7 @@ namespace BelneLia.Ethylene.Common
                 string commonLib = Support.RelativeFile(ass, "CommonLib.dll");
                 string ateCommon = Support.RelativeFile(ass, "ATMaths1.dll");
                 string ateASDesc = Support.RelativeFile(ass, "SpyroSpecification.xml");
-                string folderSpycCaller = Path.Combine(folderName, "ATEthyleneSpyroCaller.exe");
+                string folderSpycCaller = Path.Combine(folderName, "LanmeTiaSpyroCaller.exe");
                 string folderATCommonUI = Path.Combine(folderName, "ATCommonUI.dll");
                 string folderAnalyserUI = Path.Combine(folderName, "ATEthyleneCommon.dll");
                 string folderATEthyleneFB = Path.Combine(folderName, "ATEthyleneFurnaceBlock.dll");

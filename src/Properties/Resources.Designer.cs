@@ -78,7 +78,7 @@ namespace BelneLia.Ethylene.Common.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Can&apos;t create &quot;{0}&quot;; {1}.
+        ///   Looks up a localized string similar to Can&apos;t create &quot;{0}&quot;.
         /// </summary>
         internal static string CantCreate {
             get {
@@ -385,7 +385,7 @@ namespace BelneLia.Ethylene.Common.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Warning: Unable to discriminate selected components, making arbitrary adjustment of &quot;{0}&quot; to &quot;{1}&quot;.
+        ///   Looks up a localized string similar to Warning: Unable to discriminate selected components, making arbitrary adjustment of &quot;{0}&quot;.
         /// </summary>
         internal static string PinaConversionError1 {
             get {
@@ -394,7 +394,7 @@ namespace BelneLia.Ethylene.Common.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Warning: Unable to identify unique enlargement factor, making arbitrary adjustment of &quot;{0}&quot; to &quot;{1}&quot;.
+        ///   Looks up a localized string similar to Warning: Unable to identify unique enlargement factor, making arbitrary adjustment of &quot;{0}&quot;.
         /// </summary>
         internal static string PinaConversionError2 {
             get {
@@ -430,7 +430,7 @@ namespace BelneLia.Ethylene.Common.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Retry attempt {0} of {1}, {2}.
+        ///   Looks up a localized string similar to Retry attempt {1}, {0}.
         /// </summary>
         internal static string SimulationRetryAttempt {
             get {
@@ -502,7 +502,7 @@ namespace BelneLia.Ethylene.Common.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The last {2} exceptions thrown were similar.
+        ///   Looks up a localized string similar to The last {0} exceptions thrown were similar.
         /// </summary>
         internal static string SuccessiveExceptions {
             get {

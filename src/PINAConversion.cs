@@ -225,7 +225,7 @@ namespace BelneLia.Ethylene.Common
 
                 // Normalisation covers only the aliphatic, naphthene and aromatic groups; the
                 // characterisation type is switched to Full only after it succeeds.
-                feedstock.FullAnalysis.ProtectedNormalise(ComponentType.Aliphatics | ComponentType.Naphthenes | ComponentType.Aromatics);
+                feedstock.FullAnalysis.ProtectedNormalise(ComponentType.Paraffin | ComponentType.Isoparaffin | ComponentType.Naphthenic | ComponentType.Aromatic);
                 feedstock.CharacterisationType = CharacterisationType.Full;
 
                 return true;

@@ -490,15 +490,15 @@ namespace BelneLia.Ethylene.Common
 			writer.WriteAttributeString ( "description", _description );
 			writer.WriteAttributeString ( "spyroID", _spyroId.ToString ( CultureInfo.InvariantCulture ) );
 			writer.WriteAttributeString ( "numberOfCoils", _numberOfCoils.ToString ( CultureInfo.InvariantCulture ) );
-			// The raw fields are written, so an unset limit is saved as its MinValue or MaxValue
-			// marker and read back as unset.
-			writer.WriteAttributeString ( "defaultMaxFlowrate", _maxFlowrate.ToString ( CultureInfo.InvariantCulture ) );
-			writer.WriteAttributeString ( "defaultMinFlowrate", _minFlowrate.ToString ( CultureInfo.InvariantCulture ) );
-			writer.WriteAttributeString ( "defaultEOLFlowrate", _endOfLifeFlowrate.ToString ( CultureInfo.InvariantCulture ) );
-			writer.WriteAttributeString ( "minSteamHC", _minSteamHC.ToString ( CultureInfo.InvariantCulture ) );
-			writer.WriteAttributeString ( "maxSteamHC", _maxSteamHC.ToString ( CultureInfo.InvariantCulture ) );
-			writer.WriteAttributeString ( "minOutletPressure", _minOutletPressure.ToString ( CultureInfo.InvariantCulture ) );
-			writer.WriteAttributeString ( "maxOutletPressure", _maxOutletPressure.ToString ( CultureInfo.InvariantCulture ) );
+			// The raw fields are written in round-trip form, so an unset limit is saved as its
+			// MinValue or MaxValue marker and read back as unset.
+			writer.WriteAttributeString ( "defaultMaxFlowrate", _maxFlowrate.ToString ( "R", CultureInfo.InvariantCulture ) );
+			writer.WriteAttributeString ( "defaultMinFlowrate", _minFlowrate.ToString ( "R", CultureInfo.InvariantCulture ) );
+			writer.WriteAttributeString ( "defaultEOLFlowrate", _endOfLifeFlowrate.ToString ( "R", CultureInfo.InvariantCulture ) );
+			writer.WriteAttributeString ( "minSteamHC", _minSteamHC.ToString ( "R", CultureInfo.InvariantCulture ) );
+			writer.WriteAttributeString ( "maxSteamHC", _maxSteamHC.ToString ( "R", CultureInfo.InvariantCulture ) );
+			writer.WriteAttributeString ( "minOutletPressure", _minOutletPressure.ToString ( "R", CultureInfo.InvariantCulture ) );
+			writer.WriteAttributeString ( "maxOutletPressure", _maxOutletPressure.ToString ( "R", CultureInfo.InvariantCulture ) );
 
 			// The finally block closes furnaceType even if a child write throws, keeping the
 			// writer's nesting balanced.

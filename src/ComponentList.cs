@@ -374,7 +374,7 @@ namespace BelneLia.Ethylene.Common
                                 ComponentEntry childComponent = _lumpingList.GetComponentByName(childName);
                                 if (childComponent == null)
                                 {
-                                    throw new InvalidDataException(Resources.UnknownLumpComponent);
+                                    throw new InvalidDataException(string.Format(CultureInfo.CurrentCulture, Resources.UnknownLumpComponent, childName, name));
                                 }
 
                                 // The child is moved, not copied. It leaves the top-level list and
@@ -398,7 +398,7 @@ namespace BelneLia.Ethylene.Common
                 }
                 else if (parentComponent == null)
                 {
-                    throw new ArgumentNullException(Resources.UnknownComponent);
+                    throw new ArgumentNullException(string.Format(CultureInfo.CurrentCulture, Resources.UnknownComponent, name));
                 }
 
                 reader.ReadToFollowing("component");

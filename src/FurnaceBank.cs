@@ -759,7 +759,7 @@ namespace BelneLia.Ethylene.Common
             }
 
             // remove surplus furnaces
-            for (; Furnaces.Count > furnaceIndex; Furnaces.RemoveAt(Furnaces.Count-1)) { }
+            for (; Furnaces.Count > furnaceIndex; RemoveFurnace(Furnaces[Furnaces.Count - 1])) { }
 
             // deal with the feed headers - they must exist before attachments reference them by name
             List<string> loopbreakers = new List<string>(new string[] { "feedstream", "lineUp" });

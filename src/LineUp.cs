@@ -671,7 +671,10 @@ namespace BelneLia.Ethylene.Common
             }
 
             // finally, read all the feedstream header objects.
-            reader.ReadToFollowing("feedstreamheader");
+            if (reader.Name != "feedstreamheader")
+            {
+                reader.ReadToFollowing("feedstreamheader");
+            }
             while (reader.NodeType == XmlNodeType.Element && reader.Name == "feedstreamheader")
             {
                 // Headers are found by stream name; streams missing from this line up are skipped.

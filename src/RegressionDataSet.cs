@@ -1144,9 +1144,9 @@ namespace BelneLia.Ethylene.Common
 					try
 					{
 						writer.WriteAttributeString("name", param.ParameterName);
-						writer.WriteAttributeString("minValue", param.MinValue.ToString(CultureInfo.InvariantCulture));
+						writer.WriteAttributeString("minValue", param.MinValue.ToString("R", CultureInfo.InvariantCulture));
 						writer.WriteAttributeString("minChecked", param.MinChecked.ToString(CultureInfo.InvariantCulture));
-						writer.WriteAttributeString("maxValue", param.MaxValue.ToString(CultureInfo.InvariantCulture));
+						writer.WriteAttributeString("maxValue", param.MaxValue.ToString("R", CultureInfo.InvariantCulture));
 						writer.WriteAttributeString("maxChecked", param.MaxChecked.ToString(CultureInfo.InvariantCulture));
 					}
 					finally

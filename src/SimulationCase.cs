@@ -898,7 +898,7 @@ namespace BelneLia.Ethylene.Common
 					XmlReader childReader = reader.ReadSubtree();
 					try
 					{
-						this.FeedstockBlends.ReadFromXml(reader);
+						this.FeedstockBlends.ReadFromXml(childReader);
 					}
 					finally
 					{

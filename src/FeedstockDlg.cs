@@ -578,6 +578,7 @@ namespace BelneLia.Ethylene.Common
 
                         foreach (DataGridViewRow row in dgvFullCharacterisation.Rows)
                             row.Cells[0].Value = _fullCharacterisation.Composition[row.Index].ComponentFraction;
+                        UpdateIgnoredComponentGrid();
                     }
                     else
                         Support.MessageBoxShow(this, string.Format(System.Globalization.CultureInfo.CurrentCulture, Properties.Resources.ConversionFailed, ECSupport.SpyroWrapper.LastResultMsg, ECSupport.SpyroWrapper.LastResultCode), Properties.Resources.PinaConversion);
@@ -750,6 +751,7 @@ namespace BelneLia.Ethylene.Common
                         tcCharacterisation.SelectedIndex = 1;
                         foreach (DataGridViewRow row in dgvFullCharacterisation.Rows)
                             row.Cells[0].Value = _fullCharacterisation.Composition[row.Index].ComponentFraction;
+                        UpdateIgnoredComponentGrid();
 
                         // Importing switches the feedstock to Full characterisation so the
                         // imported data is the data used.

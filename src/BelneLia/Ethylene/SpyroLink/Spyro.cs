@@ -223,7 +223,7 @@ namespace BelneLia.Ethylene.SpyroLink
           }
 
           // remove output file, if any exists.
-          File.Delete("SpyroOutputs.data");
+          File.Delete("SpyroOutputs.Data");
 
           // Zero here lets the finally block tell a clean exit from a timeout or bad exit code.
           _returnCode = 0;

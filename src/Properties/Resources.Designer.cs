@@ -502,7 +502,7 @@ namespace BelneLia.Ethylene.Common.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The last {0} exceptions thrown were similar.
+        ///   Looks up a localized string similar to The last exceptions thrown were similar: {0}.
         /// </summary>
         internal static string SuccessiveExceptions {
             get {

@@ -30,6 +30,7 @@ namespace BelneLia.Ethylene.Common
         private static List<FunctionParam> _functionParams;
         private static SPSLGeometryCollection _spslGeometries;
         private static string _spyroDllName;
+        private static XPathDocument _specification;
         private static SRSpyroWrapper _spyroWrapper;
 
         #region Lists
@@ -126,9 +127,15 @@ namespace BelneLia.Ethylene.Common
             return XmlReader.Create(SpecificationPath, settings);
         }
 
+        /// <summary>
+        /// The specification is loaded once: SpyroVersion is read for every component that is
+        /// checked.
+        /// </summary>
         public static XPathNavigator CreateSpyroSpecificationXPathNavigator()
         {
-            return new XPathDocument(SpecificationPath).CreateNavigator();
+            if (_specification == null)
+                _specification = new XPathDocument(SpecificationPath);
+            return _specification.CreateNavigator();
         }
 
         /// <summary>

@@ -343,6 +343,8 @@ namespace BelneLia.Ethylene.Common
                 _log.Log(MessageType.StartTask, string.Format(CultureInfo.CurrentCulture, "PINA to 128-component conversion on feedstock '{0}'.", _pinaConversionFeedstock.Name));
 
                 CreateSpyro(_log);
+                // Inputs left from a cracking run are cleared first.
+                _spyro.Clear();
                 // CalcMode -1 selects the characterisation run rather than a cracking run.
                 // RunSimulation sets 1 afterwards.
                 SetSpyroInput("CalcMode", -1);
@@ -627,7 +629,6 @@ namespace BelneLia.Ethylene.Common
             _params = new double[_regressionParams.Count];
             int runIndex = 0;
             SetFactorials(0, ref runIndex);
-            int functionParamIndex = -1;
             for (int i = 0; i < _simCount; i++)
             {
                 for (int j = 0; j < _regressionParams.Count; j++)
@@ -656,16 +657,13 @@ namespace BelneLia.Ethylene.Common
                             _inputs[i, j] = Convert.ToSingle(_regressionParams[j].UnitSet.Spyro.External(_inputs[i, j]));
                         }
                     }
-                    else if (functionParamIndex == -1)
-                    {
-                        functionParamIndex = j;
-                        Function.Equation = _regressionParams[functionParamIndex].UserFunction;
-                    }
                 }
-                if (functionParamIndex != -1)
+                for (int functionParamIndex = 0; functionParamIndex < _regressionParams.Count; functionParamIndex++)
                 {//order of parameter evaluation may be important, if it's done as a separate loop an exception could have been thrown if a param which was user function or upper/lower bound of for loop was calced before its dependency
                     // The run index is passed through as callback data so ArithmeticValue reads
                     // the other parameters of the same run.
+                    if (string.IsNullOrEmpty(_regressionParams[functionParamIndex].UserFunction)) continue;
+                    Function.Equation = _regressionParams[functionParamIndex].UserFunction;
                     Function.CallbackData = i;
                     try
                     {
@@ -747,8 +745,8 @@ namespace BelneLia.Ethylene.Common
         /// <summary>
         /// Returns a parameter's value for the run given in callbackData, converted from Spyro
         /// units to display units, or the feed's hydrogen-to-carbon ratio for the sentinel index.
-        /// This reads _inputs as filled so far, so a function can only use parameters to its left
-        /// in the row.
+        /// This reads _inputs as filled so far, so a function can use the plain parameters and the
+        /// derived ones to its left in the row.
         /// </summary>
         public bool ArithmeticValue(object callbackData, object checkData, object[] parameters, out object result)
         {
@@ -818,14 +816,14 @@ namespace BelneLia.Ethylene.Common
             log.Log(MessageType.SuccessfulMessage, String.Format(CultureInfo.CurrentCulture, Properties.Resources.Running, fType.Name, feedstock.TypeName, feedstock.Name));
             _simulationCase = simulationCase;
             _regressionParams = simulationParameters;
-            // Clear runs before the PINA conversion, which sets inputs of its own. Those inputs
-            // are then overwritten by the cracking inputs below.
-            _spyro.Clear();
 
             if (feedstock.CharacterisationType == CharacterisationType.Pina)
             {
                 RunPinaToFullConversion(log, feedstock);
             }
+            // The PINA conversion sets inputs of its own, which the cracking inputs below do not
+            // all overwrite, so they are cleared first.
+            _spyro.Clear();
 
             // Works on a copy so normalisation and perturbation do not change the stored
             // feedstock.
@@ -1492,8 +1490,7 @@ namespace BelneLia.Ethylene.Common
         /// <summary>
         /// Records, for each component, its largest fraction and the number of feedstocks
         /// containing it, across all feeds in the case. These drive the limits on minor
-        /// perturbation. The counts are never cleared, so they accumulate over calls on the same
-        /// instance.
+        /// perturbation. DoSimulation clears them at the start of each case.
         /// </summary>
         private void AddFeedstockToMaxima(IMessage log, SRFeedstock feedstock)
         {
@@ -1528,6 +1525,8 @@ namespace BelneLia.Ethylene.Common
             _failCount = 0;
             _runCount = 0;
             _skippedFSCount = 0;
+            Array.Clear(_componentCount, 0, _componentCount.Length);
+            Array.Clear(_componentMaxima, 0, _componentMaxima.Length);
             if (simCase == null) return false;
             bool result = true;
 
@@ -1594,6 +1593,19 @@ namespace BelneLia.Ethylene.Common
                             // that are themselves blend components are skipped by
                             // CreateBlendedFeedstock, hence the subtraction.
                             _runCount += simCase.FeedstockBlends.Blends.Count * (numFeeds - simCase.FeedstockBlends.FeedstockNames.Count);
+                        }
+
+                        // Blends are built from full analyses, so each feedstock a blend uses is
+                        // converted from its PINA analysis first, as a primary run converts it.
+                        foreach(FeedstockType feedType in simCase.FurnaceType.FeedstockTypes)
+                        {
+                            foreach(SRFeedstock feedstock in feedType.Feedstocks)
+                            {
+                                if (simCase.FeedstockBlends.Blends.Count > 0 && (simCase.FeedstockBlends.BlendModel != BlendModel.Absolute || simCase.FeedstockBlends.FeedstockNames.Contains(feedstock.Name)))
+                                {
+                                    RunPinaToFullConversion(log, feedstock);
+                                }
+                            }
                         }
 
                         //Perturbation needs to be setup before the optimisation process begins see ATE-17716
@@ -1848,6 +1860,7 @@ namespace BelneLia.Ethylene.Common
                              }
                         }
                     }
+                    File.Delete(logFile);
                 }
                 catch(Exception e)
                 {

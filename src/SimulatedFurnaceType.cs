@@ -86,10 +86,10 @@ namespace BelneLia.Ethylene.Common
 			// a known type.
 			if ( !unknownFType )
 			{
-				string quoteSafeCaseName = caseName.Replace( "\"", "&quot;" );
-				// Double quotes in the name are turned into entity text so they do not close the
-				// XPath string literal.
-				XPathNavigator caseNav = furnaceTypeNav.SelectSingleNode( "simulationCase[@name=\"" + quoteSafeCaseName + "\"]" );
+				// The name is quoted with the quote character it does not hold, so that it does not
+				// close the XPath string literal.
+				string quote = caseName.Contains( "\"" ) ? "'" : "\"";
+				XPathNavigator caseNav = furnaceTypeNav.SelectSingleNode( "simulationCase[@name=" + quote + caseName + quote + "]" );
 				if ( caseNav != null )
 				{
 					if ( simCase == null ) simCase = ft.NewSimulationCase();

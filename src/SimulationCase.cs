@@ -983,10 +983,9 @@ namespace BelneLia.Ethylene.Common
 			if (node == null)
 				return;
 		
-			// The search starts at the document root, not relative to the node, so every
-			// simulationResult in the document is read. When there are none, the existing results
-			// are kept.
-			XPathNodeIterator iter = node.Select("//simulationResult");
+			// Only the simulationResult elements below the node are read. When there are none, the
+			// existing results are kept.
+			XPathNodeIterator iter = node.Select(".//simulationResult");
 			if (iter != null)
 			{
 				if (iter.Count > 0)

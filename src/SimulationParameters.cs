@@ -255,14 +255,14 @@ namespace BelneLia.Ethylene.Common
         if (_unitSet == null)
           return MinValue;
         else
-          return _unitSet.Display.External(MinValue);
+          return UnitSet.Display.External(MinValue);
       }
       set
       {
         if (_unitSet == null)
           MinValue = value;
         else
-          MinValue = _unitSet.Display.Internal(value);
+          MinValue = UnitSet.Display.Internal(value);
       }
     }
     private double _maxValue = double.MaxValue;
@@ -300,14 +300,14 @@ namespace BelneLia.Ethylene.Common
         if (_unitSet == null)
           return MaxValue;
         else
-          return _unitSet.Display.External(MaxValue);
+          return UnitSet.Display.External(MaxValue);
       }
       set
       {
         if (_unitSet == null)
           MaxValue = value;
         else
-          MaxValue = _unitSet.Display.Internal(value);
+          MaxValue = UnitSet.Display.Internal(value);
       }
     }
 

@@ -11,7 +11,7 @@ namespace BelneLia.Ethylene.Common.Tests
   /// </summary>
   public class ArithAndLogTests
   {
-    private class Recorder : IMessage
+    internal class Recorder : IMessage
     {
       public readonly List<string> Logged = new List<string>();
 

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using System.Xml.XPath;
+using BelneLia.Common.Library;
 using BelneLia.Ethylene.Furnace;
 using Xunit;
 
@@ -271,6 +272,112 @@ namespace BelneLia.Ethylene.Common.Tests
     }
 
     [Fact]
+    public void EveryParameterWithAUserFunctionIsEvaluated()
+    {
+      _case.FeedstockType = _gases;
+      Param("STEAM").UserFunction = "0.3 + FLOWR / 360";
+      Param("POUT").UserFunction = "1.7 + FLOWR / 100";
+      XPathNavigator results = Simulate();
+      Assert.Equal(new[] { "OK", "OK" }, Values(results, "simulationResult/spyroRun/@result"));
+      Assert.Equal(new[] { "0.34", "0.46" }, Values(results, "simulationResult/spyroRun/inputs/operatingParameters/@STEAM").Select(v => Math.Round(double.Parse(v, CultureInfo.InvariantCulture), 5).ToString(CultureInfo.InvariantCulture)));
+      Assert.Equal(new[] { "184400", "227600" }, Values(results, "simulationResult/spyroRun/inputs/operatingParameters/@POUT").Select(v => Math.Round(double.Parse(v, CultureInfo.InvariantCulture)).ToString(CultureInfo.InvariantCulture)));
+    }
+
+    [Fact]
+    public void ABlendTakesTheFullAnalysisOfAFeedstockGivenByPina()
+    {
+      Param("FLOWR").NumberSteps = 0;
+      _case.IgnorePrimaryFeedstocks = true;
+      _case.FeedstockBlends.BlendModel = BlendModel.Absolute;
+      _case.FeedstockBlends.SetBlendValue("SimulationTests naphtha", 0, 50, BlendSource.User);
+      _case.FeedstockBlends.SetBlendValue("SimulationTests ethane", 0, 50, BlendSource.User);
+      XPathNavigator run = Simulate().SelectSingleNode("simulationResult/spyroRun");
+      Assert.Equal(45.0, Value(run, "inputs/fullAnalysis/@C2H6"), 4);
+      Assert.Equal(50.0, (double)run.Evaluate("sum(inputs/fullAnalysis/@*)") - Value(run, "inputs/fullAnalysis/@C2H6") - Value(run, "inputs/fullAnalysis/@C3H8"), 3);
+    }
+
+    [Fact]
+    public void PerturbedComponentsOfAnEarlierCaseAreNotCarriedOver()
+    {
+      // Minor components are perturbed when the library's settings say so.
+      string config = Support.RelativeFile(typeof(SRSpyroWrapper).Assembly, "ATEthyleneCommon.dll.config");
+      string settings = File.ReadAllText(config);
+      SRSpyroWrapper wrapper;
+      try
+      {
+        File.WriteAllText(config, settings.Replace("\"false\"", "\"true\""));
+        wrapper = new SRSpyroWrapper();
+      }
+      finally
+      {
+        File.WriteAllText(config, settings);
+      }
+      _case.CaseType = CaseType.CurrentFeedstock;
+      _case.PerturbFeedstocks = true;
+      _case.CurrentFeedstock = Gas("SimulationTests butane", "NC4H10", 100);
+      Assert.True(wrapper.DoSimulation(new MessageSink(), _case, XmlWriter.Create(new StringBuilder()), null));
+      _case.CurrentFeedstock = _ethane;
+      StringBuilder text = new StringBuilder();
+      using (XmlWriter writer = XmlWriter.Create(text))
+        Assert.True(wrapper.DoSimulation(new MessageSink(), _case, writer, null));
+      XPathNavigator results = new XPathDocument(new StringReader(text.ToString())).CreateNavigator();
+      Assert.Equal(new[] { "0", "0", "0", "0" }, Values(results, "//spyroRun/inputs/fullAnalysis/@NC4H10"));
+    }
+
+    /// <summary>The simulator input of the key that the last call sent.</summary>
+    private static double SentInput(string key)
+    {
+      string[] lines = File.ReadAllLines(Path.Combine(SRSpyroWrapper.SpyroWorkingFolder, "SpyroInputs.Data"));
+      return double.Parse(lines[ECSupport.GetIOValueByKey(ECSupport.SpyroInputs, key) + 1], CultureInfo.CurrentCulture);
+    }
+
+    [Fact]
+    public void InputsOfTheOtherKindOfCallAreNotSent()
+    {
+      _case.CaseType = CaseType.CurrentFeedstock;
+      _case.CurrentFeedstock = _naphtha;
+      Simulate();
+      Assert.Equal(new[] { 0.0, 0.0, 0.0 }, new[] { SentInput("IBP"), SentInput("FBP"), SentInput("NPAR") });
+      Assert.True(SentInput("FLOWR") > 0);
+
+      Assert.True(ECSupport.SpyroWrapper.RunPinaToFullConversion(new MessageSink(), DataTests.Naphtha("SimulationTests other naphtha")));
+      Assert.Equal(0.0, SentInput("FLOWR"));
+      Assert.Equal(0.0, SentInput("GID"));
+    }
+
+    [Fact]
+    public void TheSimulatorLogIsEchoedOnce()
+    {
+      Gas("SimulationTests propane", "C3H8", 100);
+      _case.FeedstockType = _gases;
+      Param("FLOWR").MinValue = 0;
+      File.WriteAllText(ECSupport.SpyroLogFile, "simulator log line");
+      ArithAndLogTests.Recorder log = new ArithAndLogTests.Recorder();
+      Assert.True(ECSupport.SpyroWrapper.DoSimulation(log, _case, XmlWriter.Create(new StringBuilder()), null));
+      // Both feedstocks have a refused run, and the log is echoed with the first.
+      Assert.Single(log.Logged, "simulator log line");
+      Assert.False(File.Exists(ECSupport.SpyroLogFile));
+    }
+
+    [Fact]
+    public void DisplayLimitsFollowTheUnitSystem()
+    {
+      SimulationParam outletPressure = Param("POUT");
+      outletPressure.MaxValue = 2.0e5;
+      try
+      {
+        Units.SelectSystem("English");
+        Assert.Equal(29.0075, outletPressure.MaxDisplayValue, 3);
+        outletPressure.MinDisplayValue = 29;
+        Assert.Equal(199948, outletPressure.MinValue, 0);
+      }
+      finally
+      {
+        Units.SelectSystem("Metric");
+      }
+    }
+
+    [Fact]
     public void PerturbFeedstocksAddsThePerturbedPass()
     {
       _case.CaseType = CaseType.CurrentFeedstock;
@@ -364,6 +471,42 @@ namespace BelneLia.Ethylene.Common.Tests
       // Once known, the type's case of that name takes the results.
       Assert.Same(read, SimulatedFurnaceType.ReadSimulationSetFromFile(file));
       Assert.Equal(2, read.TotalRunCount);
+    }
+
+    [Fact]
+    public void ReadingACaseTakesOnlyItsOwnResults()
+    {
+      SimulationCase other = _furnaceType.NewSimulationCase();
+      other.Name = "SimulationTests other case";
+      other.CaseType = CaseType.CurrentFeedstock;
+      other.CurrentFeedstock = _ethane;
+      foreach (SimulationParam param in other.SimulationParameters)
+        param.NumberSteps = 0;
+      string file = Path.Combine(SRSpyroWrapper.SpyroWorkingFolder, "results.xml");
+      using (XmlWriter writer = XmlWriter.Create(file))
+      {
+        writer.WriteStartElement("simulation");
+        _furnaceType.WriteToXml(writer);
+        Simulate(writer);
+        ECSupport.SpyroWrapper.DoSimulation(new MessageSink(), other, writer, null);
+        writer.WriteEndElement();
+      }
+      SimulationCase read = SimulatedFurnaceType.ReadSimulationSetFromFile(file);
+      Assert.Same(_case, read);
+      Assert.Equal(new[] { "SimulationTests naphtha", "SimulationTests ethane" }, read.SimulationResults.Select(r => r.GetAttributeValue("feedstockName")));
+    }
+
+    [Fact]
+    public void ACaseNamedWithADoubleQuoteIsReadBack()
+    {
+      _case.Name = "12\" coil";
+      string file = SimulateToFile();
+      // The furnace type knows no case of that name: it is read from the file.
+      _case.Name = "SimulationTests case";
+      SimulationCase read = SimulatedFurnaceType.ReadSimulationSetFromFile(file);
+      Assert.NotSame(_case, read);
+      Assert.Equal("12\" coil", read.Name);
+      Assert.Equal(0.0, read.SimulationParameters.First(p => p.Key == "FLOWR").MinValue);
     }
 
     [Fact]

@@ -294,9 +294,9 @@ namespace BelneLia.Ethylene.Common
             }
             else if (s == "astmFinalBPDelta")
             {
-                // Unlike CheckPINA, this delta always uses AstmFinalBP and never the naphtha
-                // Astm95BP substitute.
-                result = _pinaData.AstmFinalBP - _pinaData.Astm50BP;
+                // As in CheckPINA, a naphtha's 95% boiling point above 0 °C stands in for the final
+                // boiling point.
+                result = (_pinaData.Type == PinaType.Naphtha && _pinaData.Astm95BP > Constants.C102_ZEROCELSIUSINKELVIN ? _pinaData.Astm95BP : _pinaData.AstmFinalBP) - _pinaData.Astm50BP;
             }
             else if (s == "normalParaffins")
             {

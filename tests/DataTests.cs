@@ -126,6 +126,19 @@ namespace BelneLia.Ethylene.Common.Tests
     }
 
     [Fact]
+    public void CorrelationsTakeTheNaphthas95PointForAMissingFinalPoint()
+    {
+      SRFeedstock naphtha = Naphtha("DataTests 95 point");
+      naphtha.PinaAnalysis.SetBoilingPoints(300.15, 315.15, 330.15, 345.15, 362.15, 385.15, 395.15, 0);
+      naphtha.PinaAnalysis.SetComposition(40, 30, 20, 10);
+      naphtha.PinaAnalysis.Density = 665;
+      Assert.True(SRFeedstock.ConvertPinaToFull(new MessageSink(), naphtha, false));
+      // As the same feed given with final point 395.15 K converts.
+      Assert.Equal(12.70, naphtha.FullAnalysis.GetComponentByName("NC6H14").ComponentFraction, 2);
+      Assert.Equal(3.28, naphtha.FullAnalysis.GetComponentByName("NC4H10").ComponentFraction, 2);
+    }
+
+    [Fact]
     public void PinaChecksRefuseBadAnalyses()
     {
       SRFeedstock naphtha = Naphtha("DataTests checked");

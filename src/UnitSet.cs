@@ -140,8 +140,7 @@ namespace BelneLia.Ethylene.Common
         }
 
         /// <summary>
-        /// Builds the relative form of the set, named with a "#" suffix. The export converter keeps
-        /// the identity converter from the single-name constructor, not a relative copy.
+        /// Builds the relative form of the set, named with a "#" suffix.
         /// </summary>
         public UnitSet Relative()
         {
@@ -149,7 +148,8 @@ namespace BelneLia.Ethylene.Common
             {
                 _spyro   = _spyro.Relative(),
                 _display = _display.Relative(),
-                _orion   = _orion.Relative()
+                _orion   = _orion.Relative(),
+                _export  = _export.Relative()
             };
         }
     }

@@ -44,6 +44,14 @@ namespace BelneLia.Ethylene.Common.Tests
     }
 
     [Fact]
+    public void RelativeSetExportsInItsExportUnit()
+    {
+      UnitConverter export = Units.PressureDrop.Relative().Export;
+      Assert.Equal(0.5, export.External(50000), 9);
+      Assert.Equal("bar", export.ExternalUnit);
+    }
+
+    [Fact]
     public void ComponentsComeFromTheSpecification()
     {
       FullCharacterisation full = new FullCharacterisation();

@@ -152,13 +152,13 @@ namespace BelneLia.Ethylene.Common
               if (string.IsNullOrEmpty(strValue))
                 s.Value = 0.0;
               else
-                s.Value = double.Parse(strValue, CultureInfo.InvariantCulture);
+                s.Value = double.Parse(strValue, NumberStyles.Float, CultureInfo.InvariantCulture);
               s.ConvertFromComponent = splitDefInner.Current.GetAttribute("convertFromComponent", "");
               strValue = splitDefInner.Current.GetAttribute("conversionValue", "");
               if (string.IsNullOrEmpty(strValue))
                 s.ConversionValue = 0.0;
               else
-                s.ConversionValue = double.Parse(strValue, CultureInfo.InvariantCulture);
+                s.ConversionValue = double.Parse(strValue, NumberStyles.Float, CultureInfo.InvariantCulture);
               sd.Add(s);
             }
             // Always true here since the outer check guarantees at least one split.

@@ -49,6 +49,24 @@ namespace BelneLia.Ethylene.Common.Tests
       Assert.Empty(new SplitDefinitions());
     }
 
+    [Fact]
+    public void SplitValuesWithADecimalCommaAreRefused()
+    {
+      string file = Path.Combine(Path.GetTempPath(), "SplitAndLumpingTests-" + Guid.NewGuid() + ".xml");
+      try
+      {
+        foreach (string split in new[] { "value='0,5'", "value='0.5' conversionValue='0,5'" })
+        {
+          File.WriteAllText(file, "<splitDefinitions><splitDefinition name='Comma'><split component='H2' " + split + "/></splitDefinition></splitDefinitions>");
+          Assert.Throws<FormatException>(() => new SplitDefinitions().Refresh(file));
+        }
+      }
+      finally
+      {
+        File.Delete(file);
+      }
+    }
+
     private static string WriteLumping()
     {
       StringBuilder text = new StringBuilder();

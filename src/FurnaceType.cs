@@ -307,7 +307,7 @@ namespace BelneLia.Ethylene.Common
 				_minFlowrate = value;
 				_isDirty = true;
 				if ( _minFlowrate > _maxFlowrate ) _maxFlowrate = _minFlowrate;
-				if ( _minFlowrate > _endOfLifeFlowrate ) _endOfLifeFlowrate = _minFlowrate;
+				if ( _minFlowrate > _endOfLifeFlowrate && _endOfLifeFlowrate != double.MinValue ) _endOfLifeFlowrate = _minFlowrate;
 			}
 		}
 
@@ -335,7 +335,7 @@ namespace BelneLia.Ethylene.Common
 				_isDirty = true;
 				// Raising EOL above max pushes max up, and lowering it below min pulls min down.
 				if ( _endOfLifeFlowrate > _maxFlowrate ) _maxFlowrate = _endOfLifeFlowrate;
-				if ( _endOfLifeFlowrate < _minFlowrate ) _minFlowrate = _endOfLifeFlowrate;
+				if ( _endOfLifeFlowrate < _minFlowrate && _endOfLifeFlowrate != double.MinValue ) _minFlowrate = _endOfLifeFlowrate;
 			}
 		}
 

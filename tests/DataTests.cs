@@ -121,6 +121,20 @@ namespace BelneLia.Ethylene.Common.Tests
     }
 
     [Fact]
+    public void UnsetEndOfLifeFlowrateTakesItsDefault()
+    {
+      FurnaceType set = new FurnaceType("DataTests flow limits", 1) { MaxFlowrate = 14, MinFlowrate = 5 };
+      Assert.Equal(8.0, set.EndOfLifeFlowrate, 9);
+
+      StringBuilder text = new StringBuilder();
+      using (XmlWriter writer = XmlWriter.Create(text))
+        new FurnaceType("DataTests saved limits", 1) { MaxFlowrate = 12, MinFlowrate = 6 }.WriteToXml(writer);
+      FurnaceType read = FurnaceType.ReadFromXml(XmlReader.Create(new StringReader(text.ToString())));
+      ECSupport.FurnaceTypeList.Remove(read);
+      Assert.Equal(new[] { 12.0, 6.0, 8.0 }, new[] { read.MaxFlowrate, read.MinFlowrate, read.EndOfLifeFlowrate });
+    }
+
+    [Fact]
     public void NaphthaConvertsToFullByCorrelations()
     {
       SRFeedstock naphtha = Naphtha("DataTests correlated");

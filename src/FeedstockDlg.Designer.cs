@@ -268,6 +268,7 @@ namespace BelneLia.Ethylene.Common
             resources.ApplyResources(this.cPinaLabels, "cPinaLabels");
             this.cPinaLabels.Name = "cPinaLabels";
             this.cPinaLabels.ReadOnly = true;
+            this.cPinaLabels.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.NotSortable;
             // 
             // cPinaValues
             // 
@@ -276,6 +277,7 @@ namespace BelneLia.Ethylene.Common
             this.cPinaValues.DefaultCellStyle = dataGridViewCellStyle2;
             resources.ApplyResources(this.cPinaValues, "cPinaValues");
             this.cPinaValues.Name = "cPinaValues";
+            this.cPinaValues.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.NotSortable;
             // 
             // gbBPCurve
             // 
@@ -311,6 +313,7 @@ namespace BelneLia.Ethylene.Common
             resources.ApplyResources(this.cBPLabels, "cBPLabels");
             this.cBPLabels.Name = "cBPLabels";
             this.cBPLabels.ReadOnly = true;
+            this.cBPLabels.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.NotSortable;
             // 
             // cValues
             // 
@@ -401,6 +404,7 @@ namespace BelneLia.Ethylene.Common
             this.cComponentFraction.DefaultCellStyle = dataGridViewCellStyle6;
             resources.ApplyResources(this.cComponentFraction, "cComponentFraction");
             this.cComponentFraction.Name = "cComponentFraction";
+            this.cComponentFraction.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.NotSortable;
             // 
             // panel1
             // 

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
@@ -143,6 +144,31 @@ namespace BelneLia.Ethylene.Common.Tests
       {
         ECSupport.FeedstockTypeList.Remove(type);
       }
+    }
+
+    [Fact]
+    public void GridsReadByRowDoNotSort()
+    {
+      SRFeedstock feedstock = new SRFeedstock();
+      feedstock.Name = "Dialog gas";
+      feedstock.FullAnalysis.ReadFromXml(XmlReader.Create(new StringReader("<fullAnalysis C2H6=\"60\" C3H8=\"30\" CH4=\"10\" />")));
+      double[] edited = null;
+      string[] sortable = null;
+      Edit(feedstock, delegate(Form dialog)
+      {
+        sortable = new[] { "dgvBPCurve", "dgvPinaAnalysis", "dgvFullCharacterisation" }.SelectMany(g => Find<DataGridView>(dialog, g).Columns.Cast<DataGridViewColumn>())
+          .Where(c => c.SortMode != DataGridViewColumnSortMode.NotSortable).Select(c => c.Name).ToArray();
+        // A click on the "Fraction, %" header, then 25 typed on the C3H8 row.
+        DataGridView grid = Find<DataGridView>(dialog, "dgvFullCharacterisation");
+        typeof(DataGridView).GetMethod("OnColumnHeaderMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
+          .Invoke(grid, new object[] { new DataGridViewCellMouseEventArgs(0, -1, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)) });
+        int row = grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.HeaderCell.Value == "C3H8").Index;
+        Enter(dialog, "dgvFullCharacterisation", 0, row, "25");
+        edited = new[] { feedstock.FullAnalysis.GetComponentByName("C3H8").ComponentFraction, feedstock.FullAnalysis.Composition.Sum(c => c.ComponentFraction) };
+        Find<Button>(dialog, "bCancel").PerformClick();
+      });
+      Assert.Empty(sortable);
+      Assert.Equal(new double[] { 25, 95 }, edited);
     }
 
     [Fact]

@@ -635,7 +635,6 @@ namespace BelneLia.Ethylene.Common
 
         private void tbFeedstockName_Validated(object sender, EventArgs e)
         {
-            errorProvider1.SetError(tbFeedstockName, "");
         }
 
         private void cbFeedstockType_SelectedIndexChanged(object sender, EventArgs e)

@@ -147,6 +147,32 @@ namespace BelneLia.Ethylene.Common.Tests
     }
 
     [Fact]
+    public void LeavingTheNameBoxKeepsTheMarkOnATakenName()
+    {
+      FeedstockType type = new FeedstockType("FeedstockDlgTests taken");
+      ECSupport.FeedstockTypeList.Add(type);
+      try
+      {
+        type.AddFeedstock(new SRFeedstock { Name = "Dialog taken" });
+        string mark = null;
+        Edit(Naphtha(type), delegate(Form dialog)
+        {
+          TextBox name = Find<TextBox>(dialog, "tbFeedstockName");
+          name.Focus();
+          name.Text = "Dialog taken";
+          Find<TextBox>(dialog, "tbDescription").Focus();
+          mark = ((ErrorProvider)typeof(FeedstockDlg).GetField("errorProvider1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).GetError(name);
+          Find<Button>(dialog, "bCancel").PerformClick();
+        });
+        Assert.NotEmpty(mark);
+      }
+      finally
+      {
+        ECSupport.FeedstockTypeList.Remove(type);
+      }
+    }
+
+    [Fact]
     public void GridsReadByRowDoNotSort()
     {
       SRFeedstock feedstock = new SRFeedstock();

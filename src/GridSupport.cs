@@ -155,6 +155,9 @@ namespace BelneLia.Ethylene.Common
 								pasteCell.Value = Convert.ChangeType ( lineVal, pasteCell.Value.GetType (), CultureInfo.CurrentCulture );
 							}
 
+							// Once the last column is written any values left on the line are
+							// dropped rather than wrapped to the next row.
+							if ( pasteCell.ColumnIndex == ( curRow.Cells.Count - 1 ) ) break;
 							// Steps right, skipping hidden columns unless they are included, and
 							// never past the last cell of the row.
 							do
@@ -163,9 +166,6 @@ namespace BelneLia.Ethylene.Common
 								pasteCell = grid[pasteCell.ColumnIndex + 1, pasteCell.RowIndex];
 							}
 							while ( !grid.Columns[pasteCell.ColumnIndex].Visible && !includeHiddenRowsColumns );
-							// At the last column any values left on the line are dropped rather
-							// than wrapped to the next row.
-							if ( pasteCell.ColumnIndex == ( curRow.Cells.Count - 1 ) ) break;
 						}
 					}
 

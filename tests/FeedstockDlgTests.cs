@@ -13,7 +13,7 @@ namespace BelneLia.Ethylene.Common.Tests
 {
   /// <summary>
   /// The feedstock dialog opened through SRFeedstock.EditFeedstock and driven from a timer on its
-  /// own thread, as a user would: typed cells, then OK or Cancel.
+  /// own thread, as a user would: typed cells, then OK or Cancel; and the paste its grid uses.
   /// </summary>
   [Collection("Library")]
   public class FeedstockDlgTests
@@ -195,6 +195,20 @@ namespace BelneLia.Ethylene.Common.Tests
       });
       Assert.Empty(sortable);
       Assert.Equal(new double[] { 25, 95 }, edited);
+    }
+
+    [Fact]
+    public void PastedRowsFillTheLastColumn()
+    {
+      using (DataGridView grid = new DataGridView { ColumnCount = 3, AllowUserToAddRows = false })
+      {
+        grid.Rows.Add(0, 0, 0);
+        grid.Rows.Add(0, 0, 0);
+        grid.CurrentCell = grid[0, 0];
+        Clipboard.SetText("1,2,3\r\n4,5,6,7");
+        Assert.True(GridSupport.GridKeyDown(grid, new KeyEventArgs(Keys.Control | Keys.V)));
+        Assert.Equal("1 2 3 4 5 6", string.Join(" ", grid.Rows.Cast<DataGridViewRow>().SelectMany(r => r.Cells.Cast<DataGridViewCell>()).Select(c => c.Value)));
+      }
     }
 
     [Fact]

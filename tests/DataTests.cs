@@ -44,6 +44,14 @@ namespace BelneLia.Ethylene.Common.Tests
     }
 
     [Fact]
+    public void RelativeSetExportsInItsExportUnit()
+    {
+      UnitConverter export = Units.PressureDrop.Relative().Export;
+      Assert.Equal(0.5, export.External(50000), 9);
+      Assert.Equal("bar", export.ExternalUnit);
+    }
+
+    [Fact]
     public void ComponentsComeFromTheSpecification()
     {
       FullCharacterisation full = new FullCharacterisation();
@@ -113,6 +121,20 @@ namespace BelneLia.Ethylene.Common.Tests
     }
 
     [Fact]
+    public void UnsetEndOfLifeFlowrateTakesItsDefault()
+    {
+      FurnaceType set = new FurnaceType("DataTests flow limits", 1) { MaxFlowrate = 14, MinFlowrate = 5 };
+      Assert.Equal(8.0, set.EndOfLifeFlowrate, 9);
+
+      StringBuilder text = new StringBuilder();
+      using (XmlWriter writer = XmlWriter.Create(text))
+        new FurnaceType("DataTests saved limits", 1) { MaxFlowrate = 12, MinFlowrate = 6 }.WriteToXml(writer);
+      FurnaceType read = FurnaceType.ReadFromXml(XmlReader.Create(new StringReader(text.ToString())));
+      ECSupport.FurnaceTypeList.Remove(read);
+      Assert.Equal(new[] { 12.0, 6.0, 8.0 }, new[] { read.MaxFlowrate, read.MinFlowrate, read.EndOfLifeFlowrate });
+    }
+
+    [Fact]
     public void NaphthaConvertsToFullByCorrelations()
     {
       SRFeedstock naphtha = Naphtha("DataTests correlated");
@@ -123,6 +145,19 @@ namespace BelneLia.Ethylene.Common.Tests
       Assert.Equal(30.0, groups[ComponentType.Isoparaffin], 6);
       Assert.Equal(26.0, groups[ComponentType.Naphthenic], 6);
       Assert.Equal(12.0, groups[ComponentType.Aromatic], 6);
+    }
+
+    [Fact]
+    public void CorrelationsTakeTheNaphthas95PointForAMissingFinalPoint()
+    {
+      SRFeedstock naphtha = Naphtha("DataTests 95 point");
+      naphtha.PinaAnalysis.SetBoilingPoints(300.15, 315.15, 330.15, 345.15, 362.15, 385.15, 395.15, 0);
+      naphtha.PinaAnalysis.SetComposition(40, 30, 20, 10);
+      naphtha.PinaAnalysis.Density = 665;
+      Assert.True(SRFeedstock.ConvertPinaToFull(new MessageSink(), naphtha, false));
+      // As the same feed given with final point 395.15 K converts.
+      Assert.Equal(12.70, naphtha.FullAnalysis.GetComponentByName("NC6H14").ComponentFraction, 2);
+      Assert.Equal(3.28, naphtha.FullAnalysis.GetComponentByName("NC4H10").ComponentFraction, 2);
     }
 
     [Fact]

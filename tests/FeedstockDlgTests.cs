@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
@@ -12,7 +13,7 @@ namespace BelneLia.Ethylene.Common.Tests
 {
   /// <summary>
   /// The feedstock dialog opened through SRFeedstock.EditFeedstock and driven from a timer on its
-  /// own thread, as a user would: typed cells, then OK or Cancel.
+  /// own thread, as a user would: typed cells, then OK or Cancel; and the paste its grid uses.
   /// </summary>
   [Collection("Library")]
   public class FeedstockDlgTests
@@ -142,6 +143,71 @@ namespace BelneLia.Ethylene.Common.Tests
       finally
       {
         ECSupport.FeedstockTypeList.Remove(type);
+      }
+    }
+
+    [Fact]
+    public void LeavingTheNameBoxKeepsTheMarkOnATakenName()
+    {
+      FeedstockType type = new FeedstockType("FeedstockDlgTests taken");
+      ECSupport.FeedstockTypeList.Add(type);
+      try
+      {
+        type.AddFeedstock(new SRFeedstock { Name = "Dialog taken" });
+        string mark = null;
+        Edit(Naphtha(type), delegate(Form dialog)
+        {
+          TextBox name = Find<TextBox>(dialog, "tbFeedstockName");
+          name.Focus();
+          name.Text = "Dialog taken";
+          Find<TextBox>(dialog, "tbDescription").Focus();
+          mark = ((ErrorProvider)typeof(FeedstockDlg).GetField("errorProvider1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).GetError(name);
+          Find<Button>(dialog, "bCancel").PerformClick();
+        });
+        Assert.NotEmpty(mark);
+      }
+      finally
+      {
+        ECSupport.FeedstockTypeList.Remove(type);
+      }
+    }
+
+    [Fact]
+    public void GridsReadByRowDoNotSort()
+    {
+      SRFeedstock feedstock = new SRFeedstock();
+      feedstock.Name = "Dialog gas";
+      feedstock.FullAnalysis.ReadFromXml(XmlReader.Create(new StringReader("<fullAnalysis C2H6=\"60\" C3H8=\"30\" CH4=\"10\" />")));
+      double[] edited = null;
+      string[] sortable = null;
+      Edit(feedstock, delegate(Form dialog)
+      {
+        sortable = new[] { "dgvBPCurve", "dgvPinaAnalysis", "dgvFullCharacterisation" }.SelectMany(g => Find<DataGridView>(dialog, g).Columns.Cast<DataGridViewColumn>())
+          .Where(c => c.SortMode != DataGridViewColumnSortMode.NotSortable).Select(c => c.Name).ToArray();
+        // A click on the "Fraction, %" header, then 25 typed on the C3H8 row.
+        DataGridView grid = Find<DataGridView>(dialog, "dgvFullCharacterisation");
+        typeof(DataGridView).GetMethod("OnColumnHeaderMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
+          .Invoke(grid, new object[] { new DataGridViewCellMouseEventArgs(0, -1, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)) });
+        int row = grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.HeaderCell.Value == "C3H8").Index;
+        Enter(dialog, "dgvFullCharacterisation", 0, row, "25");
+        edited = new[] { feedstock.FullAnalysis.GetComponentByName("C3H8").ComponentFraction, feedstock.FullAnalysis.Composition.Sum(c => c.ComponentFraction) };
+        Find<Button>(dialog, "bCancel").PerformClick();
+      });
+      Assert.Empty(sortable);
+      Assert.Equal(new double[] { 25, 95 }, edited);
+    }
+
+    [Fact]
+    public void PastedRowsFillTheLastColumn()
+    {
+      using (DataGridView grid = new DataGridView { ColumnCount = 3, AllowUserToAddRows = false })
+      {
+        grid.Rows.Add(0, 0, 0);
+        grid.Rows.Add(0, 0, 0);
+        grid.CurrentCell = grid[0, 0];
+        Clipboard.SetText("1,2,3\r\n4,5,6,7");
+        Assert.True(GridSupport.GridKeyDown(grid, new KeyEventArgs(Keys.Control | Keys.V)));
+        Assert.Equal("1 2 3 4 5 6", string.Join(" ", grid.Rows.Cast<DataGridViewRow>().SelectMany(r => r.Cells.Cast<DataGridViewCell>()).Select(c => c.Value)));
       }
     }
 

@@ -254,10 +254,11 @@ namespace BelneLia.Ethylene.SpyroLink
                 _returnCode = -10001;
                 _log.Log(MessageType.Warn, Resources.Timeout);
 
-                // Waiting again after Kill makes sure the process has ended before it is disposed.
                 proc.Kill();
-                proc.WaitForExit();
               }
+              // Waiting again without a limit, after a Kill too, makes sure the process has ended
+              // and its redirected output has been read before the buffer is logged.
+              proc.WaitForExit();
             }
             else
             {

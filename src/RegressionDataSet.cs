@@ -845,12 +845,11 @@ namespace BelneLia.Ethylene.Common
 				}
 
 				// Output results
-				FeedstockInputWeight weight = null;
-
 				foreach (SimulationResult result in _simulationCase.SimulationResults)
 				{
 					if (result.Runs.Count > 0)
 					{
+						FeedstockInputWeight weight = null;
 						string feedstockTypeName = result.GetAttributeValue("feedstockType");
 						string feedstockName = result.GetAttributeValue("feedstockName");
 
@@ -862,9 +861,6 @@ namespace BelneLia.Ethylene.Common
 
 						if (feedTypeWeight != null)
 						{
-							// weight is declared outside the loop and is only reassigned when the
-							// feed type is found. When a result's feed type has no weighting, the
-							// previous result's feedstock weight stays in place and is reused.
 							weight = feedTypeWeight.GetFeedstockWeight(feedstockName);
 						}
 

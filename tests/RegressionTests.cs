@@ -38,6 +38,20 @@ namespace BelneLia.Ethylene.Common.Tests
       return simulationCase;
     }
 
+    private static XPathNavigator Inputs(RegressionDataSet set)
+    {
+      StringBuilder text = new StringBuilder();
+      using (XmlWriter writer = XmlWriter.Create(text))
+        set.WriteRegressionInputsToXml(writer);
+      return new XPathDocument(new StringReader(text.ToString())).CreateNavigator().SelectSingleNode("simulationResults");
+    }
+
+    private static string Weights(RegressionDataSet set)
+    {
+      return string.Join(",", Inputs(set).Select("simulationResult").Cast<XPathNavigator>()
+        .Select(n => n.GetAttribute("feedstockName", "") + ":" + n.GetAttribute("weight", "")));
+    }
+
     [Fact]
     public void RegressionSetWritesWeightedScreenedRuns()
     {
@@ -125,6 +139,19 @@ namespace BelneLia.Ethylene.Common.Tests
       Assert.NotSame(set.GetFeedstockTypeWeight("Naphtha"), copy.GetFeedstockTypeWeight("Naphtha"));
       Assert.Equal(1.5, copy.GetFeedstockTypeWeight("Naphtha").GetFeedstockWeight("N1").TotalWeight);
       Assert.True(copy.GetScreeningParameter("PE").MinChecked);
+    }
+
+    [Fact]
+    public void ResultWithoutWeightingIsLeftOut()
+    {
+      SimulationCase simulationCase = new FurnaceType("RegressionTests unweighted", 1).NewSimulationCase();
+      simulationCase.ReadSimulationSetFromStream(new MemoryStream(Encoding.UTF8.GetBytes("<simulationResults>" +
+        "<simulationResult feedstockType='Propane' feedstockName='Propane-B'>" + Run("OK", 1100) + "</simulationResult>" +
+        "<simulationResult feedstockType='Naphtha' feedstockName='Naphtha-C'>" + Run("OK", 1100) + "</simulationResult></simulationResults>")));
+      RegressionDataSet set = simulationCase.FurnaceType.NewRegressionSet("U1");
+      set.SetWeights("Propane", "Propane-B", 1.0, 0.5);
+      set.FeedstockTypeWeights.Remove(set.GetFeedstockTypeWeight("Naphtha"));
+      Assert.Equal("Propane-B:0.5", Weights(set));
     }
   }
 }

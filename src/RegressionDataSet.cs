@@ -804,10 +804,8 @@ namespace BelneLia.Ethylene.Common
 					if (param.CanDerive && !string.IsNullOrEmpty(param.UserFunction))
 					{
 						writer.WriteStartElement("derivedInput");
-						// Name and equation are both written as the parameter key; UserFunction is
-						// only used to decide whether the input is derived.
 						writer.WriteAttributeString("name", param.Key);
-						writer.WriteAttributeString("equation", param.Key);
+						writer.WriteAttributeString("equation", param.UserFunction);
 						writer.WriteEndElement();
 					}
 				}

@@ -153,5 +153,14 @@ namespace BelneLia.Ethylene.Common.Tests
       set.FeedstockTypeWeights.Remove(set.GetFeedstockTypeWeight("Naphtha"));
       Assert.Equal("Propane-B:0.5", Weights(set));
     }
+
+    [Fact]
+    public void DerivedInputIsWrittenWithItsUserFunction()
+    {
+      SimulationCase simulationCase = SimulatedCase("RegressionTests derived");
+      simulationCase.SimulationParameters[1].UserFunction = "FLOWR/20";
+      XPathNavigator input = Inputs(simulationCase.FurnaceType.NewRegressionSet("D1")).SelectSingleNode("derivedInputs/derivedInput");
+      Assert.Equal("STEAM=FLOWR/20", input.GetAttribute("name", "") + "=" + input.GetAttribute("equation", ""));
+    }
   }
 }

@@ -1065,6 +1065,7 @@ namespace BelneLia.Ethylene.Common
 						break;
 				}
 				writer.WriteAttributeString("optimization", optimization);
+				if (!_standardSequence) { writer.WriteAttributeString("sequence", "__custom__"); }
 
 				//	Controls
 				writer.WriteStartElement("function");
@@ -1202,8 +1203,8 @@ namespace BelneLia.Ethylene.Common
 			}
 
 			// Only the literal value "__custom__" (case-insensitive) turns off the standard
-			// sequence. A missing or any other value turns it on. ExportWeightsToXml never writes
-			// this attribute.
+			// sequence. A missing or any other value turns it on. ExportWeightsToXml writes it
+			// when the sequence is not standard.
 			string standardSequence = (reader.GetAttribute("sequence") ?? "").ToLowerInvariant();
 			if (standardSequence == "__custom__")
 			{

@@ -162,5 +162,15 @@ namespace BelneLia.Ethylene.Common.Tests
       XPathNavigator input = Inputs(simulationCase.FurnaceType.NewRegressionSet("D1")).SelectSingleNode("derivedInputs/derivedInput");
       Assert.Equal("STEAM=FLOWR/20", input.GetAttribute("name", "") + "=" + input.GetAttribute("equation", ""));
     }
+
+    [Fact]
+    public void CustomSequenceSurvivesACopy()
+    {
+      RegressionDataSet set = SimulatedCase("RegressionTests sequence").FurnaceType.NewRegressionSet("S1");
+      set.StandardSequence = false;
+      RegressionDataSet copy = new RegressionDataSet();
+      copy.CopyFrom(set);
+      Assert.False(copy.StandardSequence);
+    }
   }
 }

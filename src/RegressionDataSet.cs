@@ -580,6 +580,7 @@ namespace BelneLia.Ethylene.Common
 		/// <returns></returns>
 		public void EnsureWeightExists(string feedTypeName, string feedstockName, out FeedTypeInputWeight feedTypeWeight, out FeedstockInputWeight feedstockInputWeight)
 		{
+			if (string.IsNullOrEmpty(feedTypeName)) { feedTypeName = "Unknown"; }
 			feedTypeWeight = GetFeedstockTypeWeight(feedTypeName);
 			if (feedTypeWeight == null)
 			{

@@ -172,5 +172,13 @@ namespace BelneLia.Ethylene.Common.Tests
       copy.CopyFrom(set);
       Assert.False(copy.StandardSequence);
     }
+
+    [Fact]
+    public void WeightOfNoFeedTypeSetsTheUnknownWeighting()
+    {
+      RegressionDataSet set = SimulatedCase("RegressionTests unknown").FurnaceType.NewRegressionSet("K1");
+      set.SetWeights(null, "E1", 0.0, 1.0);
+      Assert.Equal("N1:1,N2:1", Weights(set));
+    }
   }
 }

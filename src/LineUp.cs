@@ -366,9 +366,8 @@ namespace BelneLia.Ethylene.Common
                 furnaceLineUp.GetFeedStreamAllocObj(feedStream);
             }
 
-            // A null header makes AddFeedStreamHeader use the stream's default header when it has
-            // to create the entry; an existing entry is set to null.
-            AddFeedStreamHeader(feedStream, null);
+            // The stream is routed to its default header.
+            AddFeedStreamHeader(feedStream, feedStream.DefaultFeedHeader);
         }
 
         /// <summary>

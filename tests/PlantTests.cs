@@ -190,6 +190,26 @@ namespace BelneLia.Ethylene.Common.Tests
     }
 
     [Fact]
+    public void StreamAddedLaterIsRoutedToItsDefaultHeader()
+    {
+      FurnaceType type = AddType("PlantTests added stream");
+      try
+      {
+        FurnaceBank bank = Bank("PTS", type);
+        LineUp lineUp = bank.AddNewLineUp();
+        FeedStream propane = new FeedStream();
+        propane.Name = "propane";
+        propane.DefaultFeedHeader = bank.FeedHeaders[1];
+        bank.AddFeedStream(propane);
+        Assert.Same(bank.FeedHeaders[1], lineUp.GetFeedStreamHeader("PROPANE").FeedHeader);
+      }
+      finally
+      {
+        ECSupport.FurnaceTypeList.Remove(type);
+      }
+    }
+
+    [Fact]
     public void NamesMustBeFilledPlainAndUnique()
     {
       FurnaceType type = AddType("PlantTests names");

@@ -557,11 +557,8 @@ namespace BelneLia.Ethylene.Common
                 foreach (FeedStream feedStream in FeedStreams)
                 {
                     double feedFlow = 0.0;
-                    if (fhi != null)
+                    if (fhi != null && feedStream.DefaultFeedHeader != null)
                     {
-                        // GetFeedHeaderAllocObj must return an object for a stream's default
-                        // header. A stream with no header entry in this furnace's info would fail
-                        // here.
                         feedFlow = fhi.GetFeedHeaderAllocObj(feedStream.DefaultFeedHeader).Allocation;
                     }
                     furnaceLineUp.SetFeedStreamAllocationValue(feedStream, feedFlow);

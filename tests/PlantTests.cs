@@ -210,6 +210,26 @@ namespace BelneLia.Ethylene.Common.Tests
     }
 
     [Fact]
+    public void DefaultLineUpGivesAStreamWithoutHeaderNoFlow()
+    {
+      FurnaceType type = AddType("PlantTests recycle");
+      try
+      {
+        FurnaceBank bank = Bank("PTE", type);
+        FeedStream recycle = new FeedStream();
+        recycle.Name = "recycle";
+        recycle.StreamTypeText = "Ethane recycle";
+        bank.AddFeedStream(recycle);
+        Assert.Equal(0.0, Allocation(bank.GenerateDefaultLineUp(), bank.Furnaces[0], recycle));
+        Assert.Contains("PTEF1", Write(bank));
+      }
+      finally
+      {
+        ECSupport.FurnaceTypeList.Remove(type);
+      }
+    }
+
+    [Fact]
     public void NamesMustBeFilledPlainAndUnique()
     {
       FurnaceType type = AddType("PlantTests names");

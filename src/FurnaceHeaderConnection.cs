@@ -247,8 +247,9 @@ namespace BelneLia.Ethylene.Common
                         subReader.Close();
                     }
                 }
-                // Moves to the next sibling so the loop can check for another FurnaceHeaderInfo.
-                reader.Read();
+                // Moves to the next sibling, past the whole element when it was not read, so the
+                // loop can check for another FurnaceHeaderInfo.
+                reader.Skip();
                 reader.MoveToContent();
             }
 

@@ -663,9 +663,9 @@ namespace BelneLia.Ethylene.Common
                         subReader.Close();
                     }
                 }
-                // Moves past the end tag to the next sibling so the loop can test whether another
-                // furnaceLineUp follows.
-                reader.Read();
+                // Moves past the end tag, or past the whole element when it was not read, to the
+                // next sibling so the loop can test whether another furnaceLineUp follows.
+                reader.Skip();
                 reader.MoveToContent();
             }
 

@@ -22,14 +22,14 @@ namespace BelneLia.Ethylene.Common.Tests
       return type;
     }
 
-    private static FurnaceBank Bank(string name, FurnaceType type)
+    private static FurnaceBank Bank(string name, FurnaceType type, params string[] furnaces)
     {
       FurnaceBank bank = new FurnaceBank();
       bank.Name = name;
-      foreach (string furnace in new[] { "f1", "f2" })
+      foreach (string furnace in furnaces.Length > 0 ? furnaces : new[] { name + "f1", name + "f2" })
       {
         SRFurnace srFurnace = new SRFurnace();
-        srFurnace.Name = name + furnace;
+        srFurnace.Name = furnace;
         srFurnace.Type = type;
         bank.AddFurnace(srFurnace);
       }
@@ -222,6 +222,31 @@ namespace BelneLia.Ethylene.Common.Tests
         bank.AddFeedStream(recycle);
         Assert.Equal(0.0, Allocation(bank.GenerateDefaultLineUp(), bank.Furnaces[0], recycle));
         Assert.Contains("PTEF1", Write(bank));
+      }
+      finally
+      {
+        ECSupport.FurnaceTypeList.Remove(type);
+      }
+    }
+
+    [Fact]
+    public void ReadingSkipsFurnacesTheBankLacks()
+    {
+      FurnaceType type = AddType("PlantTests skipped");
+      try
+      {
+        FurnaceBank from = Bank("PTG", type, "G0", "G1", "G2"), to = Bank("PTH", type, "G1", "G2");
+        LineUp lineUp = from.AddNewLineUp();
+        lineUp.GetFurnaceLineUp("G1").SetFeedStreamAllocationValue(from.FeedStreams[0], 11.0);
+        lineUp.GetFurnaceLineUp("G2").SetFeedStreamAllocationValue(from.FeedStreams[1], 22.0);
+        from.FurnaceHeaderConnections.GetFurnaceHeaderInfo("G2").SetFeedHeaderAllocationValue(from.FeedHeaders[0], 5.0);
+        string xml = Write(from);
+        LineUp read = to.AddNewLineUp();
+        read.ReadFromXml(XmlReader.Create(new StringReader(xml)));
+        to.FurnaceHeaderConnections.ReadFromXml(XmlReader.Create(new StringReader(xml)));
+        Assert.Equal(11.0, Allocation(read, to.Furnaces[0], to.FeedStreams[0]));
+        Assert.Equal(22.0, Allocation(read, to.Furnaces[1], to.FeedStreams[1]));
+        Assert.Equal(5.0, to.FurnaceHeaderConnections.GetFurnaceHeaderInfo("G2").GetFeedHeaderAllocObj(to.FeedHeaders[0]).Allocation);
       }
       finally
       {

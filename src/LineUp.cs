@@ -421,11 +421,12 @@ namespace BelneLia.Ethylene.Common
                 for (int index2 = 0; index2 < _furnaceLineUps[index].FeedStreamAllocations.Count; index2++)
                 {
                     newLineUp._furnaceLineUps[index].FeedStreamAllocations[index2].Allocation = _furnaceLineUps[index].FeedStreamAllocations[index2].Allocation;
+                    newLineUp._furnaceLineUps[index].FeedStreamAllocations[index2].IsLocked = _furnaceLineUps[index].FeedStreamAllocations[index2].IsLocked;
                 }
             }
 
             // clone the feed stream header
-            for (int index = 0; index < _feedStreamHeaders.Count; index++)
+            for (int index = 0; index < FeedStreamHeaders.Count; index++)
             {
                 // The same FeedHeader instances are shared, not copied, because headers belong to
                 // the bank.

@@ -255,6 +255,28 @@ namespace BelneLia.Ethylene.Common.Tests
     }
 
     [Fact]
+    public void CloneKeepsLocksAndNeedsNoStreams()
+    {
+      FurnaceType type = AddType("PlantTests clone");
+      try
+      {
+        FurnaceBank bank = Bank("PTC", type);
+        LineUp lineUp = bank.AddNewLineUp();
+        FeedStream naphtha = bank.FeedStreams[0];
+        lineUp.GetFurnaceLineUp("PTCF1").SetFeedStreamAllocationValue(naphtha, 4.0);
+        lineUp.GetFurnaceLineUp("PTCF1").GetFeedStreamAllocObj(naphtha).IsLocked = true;
+        Assert.True(lineUp.Clone().GetFurnaceLineUp("PTCF1").GetFeedStreamAllocObj(naphtha).IsLocked);
+        while (bank.FeedStreams.Count > 0)
+          bank.RemoveFeedStream(bank.FeedStreams[0]);
+        Assert.Equal("Copy of ", bank.AddNewLineUp().Clone().Description);
+      }
+      finally
+      {
+        ECSupport.FurnaceTypeList.Remove(type);
+      }
+    }
+
+    [Fact]
     public void NamesMustBeFilledPlainAndUnique()
     {
       FurnaceType type = AddType("PlantTests names");

@@ -305,8 +305,7 @@ namespace BelneLia.Ethylene.Common
         {
             foreach (SRFurnace furnace in Furnaces)
             {
-                // This match is case-sensitive, unlike the feed stream lookup, which ignores case.
-                if (furnace.Name == furnaceName)
+                if (string.Compare(furnace.Name, furnaceName, true, CultureInfo.InvariantCulture) == 0)
                 {
                     return furnace;
                 }
@@ -461,7 +460,7 @@ namespace BelneLia.Ethylene.Common
             {
                 foreach (FeedHeader header in FeedHeaders)
                 {
-                    if (header.Name == feedHeaderName)
+                    if (string.Compare(header.Name, feedHeaderName, true, CultureInfo.InvariantCulture) == 0)
                     {
                         return header;
                     }

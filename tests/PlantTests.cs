@@ -277,6 +277,27 @@ namespace BelneLia.Ethylene.Common.Tests
     }
 
     [Fact]
+    public void HeadersAndFurnacesAreFoundInAnyCase()
+    {
+      FurnaceType type = AddType("PlantTests case");
+      try
+      {
+        FurnaceBank bank = Bank("PTK", type);
+        FeedHeader header = new FeedHeader();
+        header.Name = "hdr-gas";
+        bank.AddFeedHeader(header);
+        Assert.Same(header, bank.GetFeedHeaderByName("hdr-gas"));
+        bank.FeedStreams[0].DefaultFeedHeaderByName = "hdr-gas";
+        Assert.Same(header, bank.FeedStreams[0].DefaultFeedHeader);
+        Assert.Same(bank.Furnaces[0], bank.GetFurnaceByName("ptkf1"));
+      }
+      finally
+      {
+        ECSupport.FurnaceTypeList.Remove(type);
+      }
+    }
+
+    [Fact]
     public void NamesMustBeFilledPlainAndUnique()
     {
       FurnaceType type = AddType("PlantTests names");

@@ -366,9 +366,8 @@ namespace BelneLia.Ethylene.Common
                 furnaceLineUp.GetFeedStreamAllocObj(feedStream);
             }
 
-            // A null header makes AddFeedStreamHeader use the stream's default header when it has
-            // to create the entry; an existing entry is set to null.
-            AddFeedStreamHeader(feedStream, null);
+            // The stream is routed to its default header.
+            AddFeedStreamHeader(feedStream, feedStream.DefaultFeedHeader);
         }
 
         /// <summary>
@@ -422,11 +421,12 @@ namespace BelneLia.Ethylene.Common
                 for (int index2 = 0; index2 < _furnaceLineUps[index].FeedStreamAllocations.Count; index2++)
                 {
                     newLineUp._furnaceLineUps[index].FeedStreamAllocations[index2].Allocation = _furnaceLineUps[index].FeedStreamAllocations[index2].Allocation;
+                    newLineUp._furnaceLineUps[index].FeedStreamAllocations[index2].IsLocked = _furnaceLineUps[index].FeedStreamAllocations[index2].IsLocked;
                 }
             }
 
             // clone the feed stream header
-            for (int index = 0; index < _feedStreamHeaders.Count; index++)
+            for (int index = 0; index < FeedStreamHeaders.Count; index++)
             {
                 // The same FeedHeader instances are shared, not copied, because headers belong to
                 // the bank.
@@ -664,9 +664,9 @@ namespace BelneLia.Ethylene.Common
                         subReader.Close();
                     }
                 }
-                // Moves past the end tag to the next sibling so the loop can test whether another
-                // furnaceLineUp follows.
-                reader.Read();
+                // Moves past the end tag, or past the whole element when it was not read, to the
+                // next sibling so the loop can test whether another furnaceLineUp follows.
+                reader.Skip();
                 reader.MoveToContent();
             }
 

@@ -580,6 +580,7 @@ namespace BelneLia.Ethylene.Common
 		/// <returns></returns>
 		public void EnsureWeightExists(string feedTypeName, string feedstockName, out FeedTypeInputWeight feedTypeWeight, out FeedstockInputWeight feedstockInputWeight)
 		{
+			if (string.IsNullOrEmpty(feedTypeName)) { feedTypeName = "Unknown"; }
 			feedTypeWeight = GetFeedstockTypeWeight(feedTypeName);
 			if (feedTypeWeight == null)
 			{
@@ -804,10 +805,8 @@ namespace BelneLia.Ethylene.Common
 					if (param.CanDerive && !string.IsNullOrEmpty(param.UserFunction))
 					{
 						writer.WriteStartElement("derivedInput");
-						// Name and equation are both written as the parameter key; UserFunction is
-						// only used to decide whether the input is derived.
 						writer.WriteAttributeString("name", param.Key);
-						writer.WriteAttributeString("equation", param.Key);
+						writer.WriteAttributeString("equation", param.UserFunction);
 						writer.WriteEndElement();
 					}
 				}
@@ -845,12 +844,11 @@ namespace BelneLia.Ethylene.Common
 				}
 
 				// Output results
-				FeedstockInputWeight weight = null;
-
 				foreach (SimulationResult result in _simulationCase.SimulationResults)
 				{
 					if (result.Runs.Count > 0)
 					{
+						FeedstockInputWeight weight = null;
 						string feedstockTypeName = result.GetAttributeValue("feedstockType");
 						string feedstockName = result.GetAttributeValue("feedstockName");
 
@@ -862,9 +860,6 @@ namespace BelneLia.Ethylene.Common
 
 						if (feedTypeWeight != null)
 						{
-							// weight is declared outside the loop and is only reassigned when the
-							// feed type is found. When a result's feed type has no weighting, the
-							// previous result's feedstock weight stays in place and is reused.
 							weight = feedTypeWeight.GetFeedstockWeight(feedstockName);
 						}
 
@@ -1071,6 +1066,7 @@ namespace BelneLia.Ethylene.Common
 						break;
 				}
 				writer.WriteAttributeString("optimization", optimization);
+				if (!_standardSequence) { writer.WriteAttributeString("sequence", "__custom__"); }
 
 				//	Controls
 				writer.WriteStartElement("function");
@@ -1208,8 +1204,8 @@ namespace BelneLia.Ethylene.Common
 			}
 
 			// Only the literal value "__custom__" (case-insensitive) turns off the standard
-			// sequence. A missing or any other value turns it on. ExportWeightsToXml never writes
-			// this attribute.
+			// sequence. A missing or any other value turns it on. ExportWeightsToXml writes it
+			// when the sequence is not standard.
 			string standardSequence = (reader.GetAttribute("sequence") ?? "").ToLowerInvariant();
 			if (standardSequence == "__custom__")
 			{

@@ -22,14 +22,14 @@ namespace BelneLia.Ethylene.Common.Tests
       return type;
     }
 
-    private static FurnaceBank Bank(string name, FurnaceType type)
+    private static FurnaceBank Bank(string name, FurnaceType type, params string[] furnaces)
     {
       FurnaceBank bank = new FurnaceBank();
       bank.Name = name;
-      foreach (string furnace in new[] { "f1", "f2" })
+      foreach (string furnace in furnaces.Length > 0 ? furnaces : new[] { name + "f1", name + "f2" })
       {
         SRFurnace srFurnace = new SRFurnace();
-        srFurnace.Name = name + furnace;
+        srFurnace.Name = furnace;
         srFurnace.Type = type;
         bank.AddFurnace(srFurnace);
       }
@@ -182,6 +182,114 @@ namespace BelneLia.Ethylene.Common.Tests
         Assert.Empty(bank.Furnaces);
         Assert.Empty(lineUp.FurnaceLineUps);
         Assert.Empty(bank.FurnaceHeaderConnections.FurnaceHeaderInfos);
+      }
+      finally
+      {
+        ECSupport.FurnaceTypeList.Remove(type);
+      }
+    }
+
+    [Fact]
+    public void StreamAddedLaterIsRoutedToItsDefaultHeader()
+    {
+      FurnaceType type = AddType("PlantTests added stream");
+      try
+      {
+        FurnaceBank bank = Bank("PTS", type);
+        LineUp lineUp = bank.AddNewLineUp();
+        FeedStream propane = new FeedStream();
+        propane.Name = "propane";
+        propane.DefaultFeedHeader = bank.FeedHeaders[1];
+        bank.AddFeedStream(propane);
+        Assert.Same(bank.FeedHeaders[1], lineUp.GetFeedStreamHeader("PROPANE").FeedHeader);
+      }
+      finally
+      {
+        ECSupport.FurnaceTypeList.Remove(type);
+      }
+    }
+
+    [Fact]
+    public void DefaultLineUpGivesAStreamWithoutHeaderNoFlow()
+    {
+      FurnaceType type = AddType("PlantTests recycle");
+      try
+      {
+        FurnaceBank bank = Bank("PTE", type);
+        FeedStream recycle = new FeedStream();
+        recycle.Name = "recycle";
+        recycle.StreamTypeText = "Ethane recycle";
+        bank.AddFeedStream(recycle);
+        Assert.Equal(0.0, Allocation(bank.GenerateDefaultLineUp(), bank.Furnaces[0], recycle));
+        Assert.Contains("PTEF1", Write(bank));
+      }
+      finally
+      {
+        ECSupport.FurnaceTypeList.Remove(type);
+      }
+    }
+
+    [Fact]
+    public void ReadingSkipsFurnacesTheBankLacks()
+    {
+      FurnaceType type = AddType("PlantTests skipped");
+      try
+      {
+        FurnaceBank from = Bank("PTG", type, "G0", "G1", "G2"), to = Bank("PTH", type, "G1", "G2");
+        LineUp lineUp = from.AddNewLineUp();
+        lineUp.GetFurnaceLineUp("G1").SetFeedStreamAllocationValue(from.FeedStreams[0], 11.0);
+        lineUp.GetFurnaceLineUp("G2").SetFeedStreamAllocationValue(from.FeedStreams[1], 22.0);
+        from.FurnaceHeaderConnections.GetFurnaceHeaderInfo("G2").SetFeedHeaderAllocationValue(from.FeedHeaders[0], 5.0);
+        string xml = Write(from);
+        LineUp read = to.AddNewLineUp();
+        read.ReadFromXml(XmlReader.Create(new StringReader(xml)));
+        to.FurnaceHeaderConnections.ReadFromXml(XmlReader.Create(new StringReader(xml)));
+        Assert.Equal(11.0, Allocation(read, to.Furnaces[0], to.FeedStreams[0]));
+        Assert.Equal(22.0, Allocation(read, to.Furnaces[1], to.FeedStreams[1]));
+        Assert.Equal(5.0, to.FurnaceHeaderConnections.GetFurnaceHeaderInfo("G2").GetFeedHeaderAllocObj(to.FeedHeaders[0]).Allocation);
+      }
+      finally
+      {
+        ECSupport.FurnaceTypeList.Remove(type);
+      }
+    }
+
+    [Fact]
+    public void CloneKeepsLocksAndNeedsNoStreams()
+    {
+      FurnaceType type = AddType("PlantTests clone");
+      try
+      {
+        FurnaceBank bank = Bank("PTC", type);
+        LineUp lineUp = bank.AddNewLineUp();
+        FeedStream naphtha = bank.FeedStreams[0];
+        lineUp.GetFurnaceLineUp("PTCF1").SetFeedStreamAllocationValue(naphtha, 4.0);
+        lineUp.GetFurnaceLineUp("PTCF1").GetFeedStreamAllocObj(naphtha).IsLocked = true;
+        Assert.True(lineUp.Clone().GetFurnaceLineUp("PTCF1").GetFeedStreamAllocObj(naphtha).IsLocked);
+        while (bank.FeedStreams.Count > 0)
+          bank.RemoveFeedStream(bank.FeedStreams[0]);
+        Assert.Equal("Copy of ", bank.AddNewLineUp().Clone().Description);
+      }
+      finally
+      {
+        ECSupport.FurnaceTypeList.Remove(type);
+      }
+    }
+
+    [Fact]
+    public void HeadersAndFurnacesAreFoundInAnyCase()
+    {
+      FurnaceType type = AddType("PlantTests case");
+      try
+      {
+        FurnaceBank bank = Bank("PTK", type);
+        FeedHeader header = new FeedHeader();
+        header.Name = "hdr-gas";
+        bank.AddFeedHeader(header);
+        Assert.Same(header, bank.GetFeedHeaderByName("hdr-gas"));
+        bank.FeedStreams[0].DefaultFeedHeaderByName = "hdr-gas";
+        Assert.Same(header, bank.FeedStreams[0].DefaultFeedHeader);
+        Assert.Same(bank.Furnaces[0], bank.GetFurnaceByName("ptkf1"));
       }
       finally
       {

@@ -413,7 +413,7 @@ namespace BelneLia.Ethylene.Common
             newLineUp.LineUpType = _lineUpType;
             newLineUp.LineUpPriority = _lineUpPriority;
             // next clone the furnace lineup
-            for (int index = 0; index < _furnaceLineUps.Count; index++)
+            for (int index = 0; index < FurnaceLineUps.Count; index++)
             {
                 // The name is read through the getter, so an invalid name arrives as the furnace's
                 // first regression set or as empty.

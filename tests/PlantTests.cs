@@ -277,6 +277,25 @@ namespace BelneLia.Ethylene.Common.Tests
     }
 
     [Fact]
+    public void CloneNeedsNoFurnaces()
+    {
+      FurnaceBank bank = new FurnaceBank();
+      FeedHeader header = new FeedHeader();
+      header.Name = "h1";
+      bank.AddFeedHeader(header);
+      FeedStream gas = new FeedStream();
+      gas.Name = "gas";
+      gas.DefaultFeedHeader = header;
+      bank.AddFeedStream(gas);
+      LineUp lineUp = bank.AddNewLineUp();
+      lineUp.Description = "base";
+      LineUp copy = lineUp.Clone();
+      Assert.Equal("L002", copy.Name);
+      Assert.Equal("Copy of base", copy.Description);
+      Assert.Same(header, copy.FeedStreamHeaders[0].FeedHeader);
+    }
+
+    [Fact]
     public void HeadersAndFurnacesAreFoundInAnyCase()
     {
       FurnaceType type = AddType("PlantTests case");

@@ -101,9 +101,9 @@ namespace BelneLia.Ethylene.Common
             }
             set
             {
-                // This compares with the raw field, not the MinFlow getter. While the minimum is
-                // still -1, any value of -1 or more passes.
-                if (value >= _minFlow)
+                // This compares with the MinFlow getter, so an unset minimum is first taken from
+                // the furnace type.
+                if (value >= MinFlow)
                     _maxFlow = value;
             }
         }

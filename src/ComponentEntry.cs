@@ -34,8 +34,8 @@ namespace BelneLia.Ethylene.Common
         private BindingList<ComponentEntry> _childComponents;
         private ComponentType _componentType;
         /// <summary>
-        /// The default is replaced by ReadFromXml, which can set it to null if the attribute is
-        /// missing; IsValid would then throw when it splits the value.
+        /// The default is replaced by ReadFromXml when the attribute is there and kept when it is
+        /// missing.
         /// </summary>
         private string _reqdSpyroVer = "AGO";
         #endregion
@@ -174,8 +174,8 @@ namespace BelneLia.Ethylene.Common
             set
             {
                 _formula = value;
-                // All derived contents are recomputed from the formula, but this setter does not
-                // mark the entry dirty.
+                _isDirty = true;
+                // All derived contents are recomputed from the formula.
                 _hydrogenContent = MWSupport.HydrogenContent(_formula);
                 _carbonContent = MWSupport.CarbonContent(_formula);
                 _oxygenContent = MWSupport.OxygenContent(_formula);
@@ -267,7 +267,7 @@ namespace BelneLia.Ethylene.Common
             _component = reader.GetAttribute("key");
             _shortName = reader.GetAttribute("shortName");
             _description = reader.GetAttribute("description");
-            _reqdSpyroVer = reader.GetAttribute("reqdSpyroVer");
+            _reqdSpyroVer = reader.GetAttribute("reqdSpyroVer") ?? _reqdSpyroVer;
             // Convert.ToInt32 turns a missing attribute (null) into 0 instead of throwing.
             _inputIndex = Convert.ToInt32(reader.GetAttribute("inputIndex"), CultureInfo.InvariantCulture);
             _outputIndex = Convert.ToInt32(reader.GetAttribute("outputIndex"), CultureInfo.InvariantCulture);

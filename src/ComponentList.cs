@@ -369,9 +369,8 @@ namespace BelneLia.Ethylene.Common
 
                                 // The child must still be in the rebuilt list at this point. A
                                 // child named under two lumps has already been moved into the
-                                // first one, but GetComponentByName also searches lump children,
-                                // so the second lump finds it there.
-                                ComponentEntry childComponent = _lumpingList.GetComponentByName(childName);
+                                // first one, so the second lump does not find it.
+                                ComponentEntry childComponent = _lumpingList.GetParentLumpByComponentName(childName) == null ? _lumpingList.GetComponentByName(childName) : null;
                                 if (childComponent == null)
                                 {
                                     throw new InvalidDataException(string.Format(CultureInfo.CurrentCulture, Resources.UnknownLumpComponent, childName, name));
@@ -401,7 +400,7 @@ namespace BelneLia.Ethylene.Common
                     throw new ArgumentNullException(string.Format(CultureInfo.CurrentCulture, Resources.UnknownComponent, name));
                 }
 
-                reader.ReadToFollowing("component");
+                reader.ReadToNextSibling("component");
             }
         }
 

@@ -86,7 +86,7 @@ namespace BelneLia.Ethylene.Common
 			}
 			else
 			{
-				htmlTopic = htmlTopic.ToLower();
+				htmlTopic = htmlTopic.ToLowerInvariant();
 			}
 
 			ATPlus.Html5Help.Instance.ShowHelp( chm, chmTopic, htmlTopic, appName);

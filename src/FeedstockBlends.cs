@@ -244,9 +244,10 @@ namespace BelneLia.Ethylene.Common
           reader.Read();
           reader.MoveToContent();
         }
-        if (reader.NodeType != XmlNodeType.Element || reader.Name != "blend")
+        if (reader.NodeType != XmlNodeType.Element || reader.Name != "blend" || reader.IsEmptyElement)
           reader.ReadToNextSibling("blend");
-        blendIndex++;
+        // A blend without values adds none, so the next blend takes its place.
+        blendIndex = Blends.Count;
       }
     }
 

@@ -308,12 +308,9 @@ namespace BelneLia.Ethylene.Common
         {
             using (FeedstockDlg dlg = new FeedstockDlg())
             {
-                dlg.Feedstock = feedstock;
-                dlg._log = log;
-
                 // The analyses are snapshotted because the dialog edits feedstock.PinaAnalysis and
                 // FullAnalysis in place while it is open. On Cancel the snapshots are copied back.
-                // The snapshots are taken after the Feedstock setter has already run.
+                // The snapshots are taken before the Feedstock setter writes the grids back.
                 FullCharacterisation oldFull = new FullCharacterisation();
                 oldFull.CopyFrom(feedstock.FullAnalysis);
 
@@ -321,6 +318,9 @@ namespace BelneLia.Ethylene.Common
                 oldPina.CopyFrom(feedstock.PinaAnalysis);
 
                 CharacterisationType oldType = feedstock.CharacterisationType;
+
+                dlg.Feedstock = feedstock;
+                dlg._log = log;
 
                 if (dlg.ShowDialog(aParent) == System.Windows.Forms.DialogResult.OK)
                 {
@@ -693,8 +693,8 @@ namespace BelneLia.Ethylene.Common
         {
             double check;
 
-            // Values outside 0..100 cancel the edit so focus stays in the cell. Unparseable text
-            // only shows an error and is not stored in the model.
+            // Values outside 0..100, and unparseable text, cancel the edit so focus stays in the
+            // cell; neither is stored in the model.
             if (double.TryParse(e.FormattedValue.ToString(), NumberStyles.Any, CultureInfo.CurrentCulture, out check))
             {
                 if ((check < 0) || (check > 100))
@@ -711,6 +711,7 @@ namespace BelneLia.Ethylene.Common
             else
             {
                 dgvFullCharacterisation.Rows[e.RowIndex].ErrorText = Properties.Resources.InvalidNumber;
+                e.Cancel = true;
             }
         }
 

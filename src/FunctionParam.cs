@@ -78,7 +78,10 @@ namespace BelneLia.Ethylene.Common
         // Null, or any value while UnitsCanBeChanged is false, leaves the stored unit id
         // unchanged.
         if (value != null && _unitsCanBeChanged)
+        {
           _unitSetId = value.Id;
+          _isDirty = true;
+        }
       }
     }
 

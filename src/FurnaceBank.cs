@@ -802,7 +802,7 @@ namespace BelneLia.Ethylene.Common
             }
 
             // remove surplus headers
-            for (; FeedHeaders.Count > furnaceIndex; FeedHeaders.RemoveAt(FeedHeaders.Count - 1)) { }
+            for (; FeedHeaders.Count > furnaceIndex; RemoveFeedHeader(FeedHeaders[FeedHeaders.Count - 1])) { }
 
             // deal with the feedstreams - they might refer to the feedheaders
             loopbreakers.Remove("feedstream");

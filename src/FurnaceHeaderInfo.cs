@@ -336,8 +336,8 @@ namespace BelneLia.Ethylene.Common
             // Throws if the equivalence attribute is missing or not a number in invariant format.
             Equivalence = Double.Parse(reader.GetAttribute("equivalence"), CultureInfo.InvariantCulture);
             // Only allocations already in the list are updated; names in the XML with no matching
-            // header are ignored.
-            if (reader.ReadToFollowing("feedHeaderAllocation"))
+            // header are ignored. They are looked for inside this element only.
+            if (reader.ReadToDescendant("feedHeaderAllocation"))
             {
                 // Stops at the first node that is not a feedHeaderAllocation element, such as the
                 // closing tag.

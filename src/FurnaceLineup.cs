@@ -319,8 +319,8 @@ namespace BelneLia.Ethylene.Common
 
             // read from current element.
             RegressionSetName = reader.GetAttribute("regressionSetName");
-            // read all the line ups reader
-            if (reader.ReadToFollowing("feedstreamAllocation"))
+            // read all the line ups reader, inside this element only
+            if (reader.ReadToDescendant("feedstreamAllocation"))
             {
                 while (reader.NodeType == XmlNodeType.Element && reader.Name == "feedstreamAllocation")
                 {

@@ -67,8 +67,11 @@ namespace BelneLia.Ethylene.Common
 			if ( grid == null ) return;
 
 			// GetClipboardContent builds the formats from the selected cells; the grid's own copy
-			// settings decide what is included.
-			Clipboard.SetDataObject ( grid.GetClipboardContent () );
+			// settings decide what is included. With copying disabled, or nothing selected, the
+			// clipboard is left as it is.
+			if ( grid.ClipboardCopyMode == DataGridViewClipboardCopyMode.Disable ) return;
+			DataObject content = grid.GetClipboardContent ();
+			if ( content != null ) Clipboard.SetDataObject ( content );
 		}
 
 		/// <summary>
@@ -149,10 +152,10 @@ namespace BelneLia.Ethylene.Common
 							string lineVal = ATPlus.StringFunctions.Comma ( ref line );
 							if ( !pasteCell.ReadOnly )
 							{
-								// The cell's current value type drives the conversion, so a cell
-								// whose Value is null throws here, and text that does not parse in
-								// the current culture throws FormatException.
-								pasteCell.Value = Convert.ChangeType ( lineVal, pasteCell.Value.GetType (), CultureInfo.CurrentCulture );
+								// The cell's current value type drives the conversion; an empty cell
+								// takes its own value type, or the text when it has none. Text that
+								// does not parse in the current culture throws FormatException.
+								pasteCell.Value = Convert.ChangeType ( lineVal, pasteCell.Value != null ? pasteCell.Value.GetType () : ( pasteCell.ValueType ?? typeof ( string ) ), CultureInfo.CurrentCulture );
 							}
 
 							// Once the last column is written any values left on the line are

@@ -817,9 +817,11 @@ namespace BelneLia.Ethylene.Common
             _simulationCase = simulationCase;
             _regressionParams = simulationParameters;
 
-            if (feedstock.CharacterisationType == CharacterisationType.Pina)
+            // A feedstock whose PINA conversion fails is not run on a stale full analysis; one
+            // without a PINA analysis to convert runs on its full analysis.
+            if (feedstock.CharacterisationType == CharacterisationType.Pina && !RunPinaToFullConversion(log, feedstock) && feedstock.PinaAnalysis.Type != PinaType.Invalid)
             {
-                RunPinaToFullConversion(log, feedstock);
+                return false;
             }
             // The PINA conversion sets inputs of its own, which the cracking inputs below do not
             // all overwrite, so they are cleared first.
@@ -1490,14 +1492,15 @@ namespace BelneLia.Ethylene.Common
         /// <summary>
         /// Records, for each component, its largest fraction and the number of feedstocks
         /// containing it, across all feeds in the case. These drive the limits on minor
-        /// perturbation. DoSimulation clears them at the start of each case.
+        /// perturbation. DoSimulation clears them at the start of each case. A feedstock whose PINA
+        /// conversion fails adds nothing; one without a PINA analysis adds its full analysis.
         /// </summary>
         private void AddFeedstockToMaxima(IMessage log, SRFeedstock feedstock)
         {
             if (feedstock == null) return;
-            if (feedstock.CharacterisationType == CharacterisationType.Pina)
+            if (feedstock.CharacterisationType == CharacterisationType.Pina && !RunPinaToFullConversion(log, feedstock) && feedstock.PinaAnalysis.Type != PinaType.Invalid)
             {
-                RunPinaToFullConversion(log, feedstock);
+                return;
             }
             foreach(ComponentEntry ce in feedstock.FullAnalysis.Composition)
             {
@@ -1596,14 +1599,18 @@ namespace BelneLia.Ethylene.Common
                         }
 
                         // Blends are built from full analyses, so each feedstock a blend uses is
-                        // converted from its PINA analysis first, as a primary run converts it.
+                        // converted from its PINA analysis first, as a primary run converts it; a
+                        // failed conversion stops the case as it stops a primary run.
                         foreach(FeedstockType feedType in simCase.FurnaceType.FeedstockTypes)
                         {
                             foreach(SRFeedstock feedstock in feedType.Feedstocks)
                             {
                                 if (simCase.FeedstockBlends.Blends.Count > 0 && (simCase.FeedstockBlends.BlendModel != BlendModel.Absolute || simCase.FeedstockBlends.FeedstockNames.Contains(feedstock.Name)))
                                 {
-                                    RunPinaToFullConversion(log, feedstock);
+                                    if (!RunPinaToFullConversion(log, feedstock) && feedstock.PinaAnalysis.Type != PinaType.Invalid)
+                                    {
+                                        return false;
+                                    }
                                 }
                             }
                         }

@@ -108,7 +108,7 @@ namespace BelneLia.Ethylene.Common
 
 			if ( simCase == null ) throw new ArgumentNullException( Properties.Resources.UnknowSimulationCase );
 			simCase.ReadSimulationSetFromNavigator( simResultNav );
-            string validSimulation = nav.GetAttribute("validSimulation", "");
+            string validSimulation = simResultNav.GetAttribute("validSimulation", "");
             // A missing attribute counts as valid; any value other than true or false makes
             // bool.Parse throw.
             simCase.IsValidSimulation = string.IsNullOrEmpty(validSimulation)|| bool.Parse(validSimulation);

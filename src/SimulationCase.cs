@@ -832,7 +832,7 @@ namespace BelneLia.Ethylene.Common
 				if (reader.NodeType == XmlNodeType.Element && reader.Name == "spyroParams")
 				{
 					_tolerance = double.Parse(reader.GetAttribute("tolerance") ?? "0.0001", CultureInfo.InvariantCulture);
-					_integrationSteps = int.Parse(reader.GetAttribute("integrationSteps") ?? "200", CultureInfo.InvariantCulture);
+					_integrationSteps = int.Parse(reader.GetAttribute("integrationSteps") ?? "300", CultureInfo.InvariantCulture);
 					_maximumConversionError = double.Parse(reader.GetAttribute("maxConvError") ?? "0.5", CultureInfo.InvariantCulture);
 					_initialRadiantWallTemperature = double.Parse(reader.GetAttribute("initRadWallTemp") ?? "1000", CultureInfo.InvariantCulture);
 					_timeout = TimeSpan.Parse(reader.GetAttribute("timeout") ?? "00:00:10");

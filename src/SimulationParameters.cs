@@ -187,10 +187,11 @@ namespace BelneLia.Ethylene.Common
       get
       {
         // Re-resolves the unit set by id whenever the global unit system has changed since the
-        // last read, so displayed units follow the current system.
+        // last read, so displayed units follow the current system. A parameter made without a
+        // unit set gets the unitless one.
         if (_unitSystem != Units.System)
         {
-          _unitSet = Units.GetUnitSetById(_unitSet.Id);
+          _unitSet = Units.GetUnitSetById(_unitSet == null ? null : _unitSet.Id);
           _unitSystem = Units.System;
         }
         return _unitSet;

@@ -111,8 +111,11 @@ namespace BelneLia.Ethylene.Common
         {
             // The index is the name's position in the list shared by all runs of this result, in
             // order of first appearance. For example, if the first run lists attributes "a" then
-            // "b", those names get 0 and 1 for every later run too.
+            // "b", those names get 0 and 1 for every later run too. A run whose array is too
+            // short for the index, because an earlier run listed other names, is grown to it.
             int index = this._simulationResult.GetOperatingParamIndex(param);
+            if (index >= this._operatingParams.Length)
+                Array.Resize(ref this._operatingParams, index + 1);
             this._operatingParams[index] = value;
         }
 
@@ -135,6 +138,8 @@ namespace BelneLia.Ethylene.Common
         public void SetFeedComposition(String component, double value)
         {
             int index = this._simulationResult.GetFeedCompositionIndex(component);
+            if (index >= this._feedComposition.Length)
+                Array.Resize(ref this._feedComposition, index + 1);
             this._feedComposition[index] = value;
         }
 
@@ -157,6 +162,8 @@ namespace BelneLia.Ethylene.Common
         public void SetPerformanceParam(String param, double value)
         {
             int index = this._simulationResult.GetPerformanceParamIndex(param);
+            if (index >= this._performanceParams.Length)
+                Array.Resize(ref this._performanceParams, index + 1);
             this._performanceParams[index] = value;
         }
 
@@ -179,6 +186,8 @@ namespace BelneLia.Ethylene.Common
         public void SetOutputComposition(String component, double value)
         {
             int index = this._simulationResult.GetOutputCompositionIndex(component);
+            if (index >= this._outputComposition.Length)
+                Array.Resize(ref this._outputComposition, index + 1);
             this._outputComposition[index] = value;
         }
 
@@ -217,7 +226,8 @@ namespace BelneLia.Ethylene.Common
             }
 
             // Arrays are sized from the attribute count of this run's own element before any value
-            // is stored in them.
+            // is stored in them; the setters grow them when the shared name lists place a name
+            // further on.
             InitialiseArrays(operatingParametersNode.Select("@*").Count,
                                 feedCompositionNode.Select("@*").Count,
                                 performanceParamSize,
@@ -268,12 +278,14 @@ namespace BelneLia.Ethylene.Common
                 {
                     double paramValue;
                     // A name found among performance parameters is taken from there, even if an
-                    // output component has the same name. Names in neither list are not screened
-                    // at all.
-                    if (this._simulationResult.PerformanceParams.Contains(sp.ParameterName))
-                        paramValue = GetPerformanceParam(sp.ParameterName);
-                    else if (this._simulationResult.OutputComponents.Contains(sp.ParameterName))
-                        paramValue = GetOutputComposition(sp.ParameterName);
+                    // output component has the same name. Names in neither list, or that this
+                    // run holds no value for, are not screened at all.
+                    int performanceIndex = this._simulationResult.PerformanceParams.IndexOf(sp.ParameterName);
+                    int outputIndex = this._simulationResult.OutputComponents.IndexOf(sp.ParameterName);
+                    if (performanceIndex >= 0 && performanceIndex < this._performanceParams.Length)
+                        paramValue = this._performanceParams[performanceIndex];
+                    else if (performanceIndex < 0 && outputIndex >= 0 && outputIndex < this._outputComposition.Length)
+                        paramValue = this._outputComposition[outputIndex];
                     else
                         continue;
 

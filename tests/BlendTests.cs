@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -136,11 +137,14 @@ namespace BelneLia.Ethylene.Common.Tests
       Assert.Equal(new[] { 0, 40, 60.0 }, blends.Blends[0]);
       Assert.Equal(new[] { 100, 0, 5.0 }, blends.Blends[1]);
 
+      // A blend without values is written empty and read as none.
+      blends.Blends.Insert(1, new List<double>());
+      blends.BlendSources.Insert(1, BlendSource.User);
       simulationCase.AddBlendSet().Name = "Set";
       FeedstockBlends read = ReadBack(simulationCase).FeedstockBlends;
       Assert.Equal(BlendModel.Global, read.BlendModel);
       Assert.Equal(blends.FeedstockNames, read.FeedstockNames);
-      Assert.Equal(blends.Blends, read.Blends);
+      Assert.Equal(blends.Blends.Where(b => b.Count > 0), read.Blends);
       Assert.Equal(new[] { BlendSource.User, BlendSource.Bounding }, read.BlendSources.ToArray());
 
       // A case whose blends are still empty keeps its blend sets too.

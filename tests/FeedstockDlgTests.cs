@@ -198,16 +198,24 @@ namespace BelneLia.Ethylene.Common.Tests
     }
 
     [Fact]
-    public void PastedRowsFillTheLastColumn()
+    public void PastedRowsFillEveryCellAndCopyingNothingKeepsTheClipboard()
     {
       using (DataGridView grid = new DataGridView { ColumnCount = 3, AllowUserToAddRows = false })
       {
         grid.Rows.Add(0, 0, 0);
-        grid.Rows.Add(0, 0, 0);
+        // An empty cell takes the text.
+        grid.Rows.Add(0, null, 0);
         grid.CurrentCell = grid[0, 0];
         Clipboard.SetText("1,2,3\r\n4,5,6,7");
         Assert.True(GridSupport.GridKeyDown(grid, new KeyEventArgs(Keys.Control | Keys.V)));
         Assert.Equal("1 2 3 4 5 6", string.Join(" ", grid.Rows.Cast<DataGridViewRow>().SelectMany(r => r.Cells.Cast<DataGridViewCell>()).Select(c => c.Value)));
+
+        // With no cell selected, or copying disabled, Ctrl+C leaves the clipboard as it is.
+        grid.ClearSelection();
+        Assert.True(GridSupport.GridKeyDown(grid, new KeyEventArgs(Keys.Control | Keys.C)));
+        grid.ClipboardCopyMode = DataGridViewClipboardCopyMode.Disable;
+        Assert.True(GridSupport.GridKeyDown(grid, new KeyEventArgs(Keys.Control | Keys.C)));
+        Assert.Equal("1,2,3\r\n4,5,6,7", Clipboard.GetText());
       }
     }
 

@@ -132,10 +132,14 @@ namespace BelneLia.Ethylene.Common.Tests
         // A bank read over an existing one reuses it and drops what the file lacks.
         bank.RemoveFurnace(f2);
         bank.LineUps.RemoveAt(1);
+        ethane.DefaultFeedHeader = h1;
+        bank.RemoveFeedHeader(h2);
+        FeedHeader readH2 = read.FeedHeaders[1];
         xml = Write(bank);
         read.ReadFromXml(XmlReader.Create(new StringReader(xml)));
         Assert.Equal(xml, Write(read));
         Assert.Null(readF2.FurnaceBank);
+        Assert.Null(readH2.FurnaceBank);
       }
       finally
       {

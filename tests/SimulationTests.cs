@@ -155,6 +155,11 @@ namespace BelneLia.Ethylene.Common.Tests
       Assert.Equal(-106, ECSupport.SpyroWrapper.LastResultCode);
       Assert.Equal(SpyroResult.Error, ECSupport.SpyroWrapper.LastResult);
       Assert.Equal(1, log.Errors);
+
+      // A case does not run it on the full analysis it had.
+      _case.CaseType = CaseType.CurrentFeedstock;
+      _case.CurrentFeedstock = _naphtha;
+      Assert.Equal(0.0, Simulate(false).Evaluate("count(simulationResult)"));
     }
 
     [Fact]
@@ -362,6 +367,11 @@ namespace BelneLia.Ethylene.Common.Tests
     [Fact]
     public void DisplayLimitsFollowTheUnitSystem()
     {
+      // A parameter added to the list, as a grid's new row adds it, has no units to show.
+      SimulationParam added = _case.SimulationParameters.AddNew();
+      added.Description = "Added";
+      Assert.Equal("Added", added.Description);
+
       SimulationParam outletPressure = Param("POUT");
       outletPressure.MaxValue = 2.0e5;
       try
@@ -471,6 +481,10 @@ namespace BelneLia.Ethylene.Common.Tests
       // Once known, the type's case of that name takes the results.
       Assert.Same(read, SimulatedFurnaceType.ReadSimulationSetFromFile(file));
       Assert.Equal(2, read.TotalRunCount);
+
+      // Results the file marks as not valid are read so.
+      File.WriteAllText(file, File.ReadAllText(file).Replace("<simulationResults ", "<simulationResults validSimulation=\"false\" "));
+      Assert.False(SimulatedFurnaceType.ReadSimulationSetFromFile(file).IsValidSimulation);
     }
 
     [Fact]
@@ -576,6 +590,19 @@ namespace BelneLia.Ethylene.Common.Tests
       ethylene.MinChecked = false;
       outletTemperature.MaxValue = 1073;
       Assert.False(run.IsValid(screening));
+
+      // Runs of one result that list other names: the second lacks FLOWR and PE and adds
+      // COTReached; the third has no outputs. A limit on a value a run lacks does not screen it.
+      SimulationResult result = new SimulationResult();
+      result.ReadFromXml(new XPathDocument(new StringReader("<simulationResult>" +
+        "<spyroRun result='OK'><inputs><operatingParameters FLOWR='4' STEAM='0.5'/><fullAnalysis C2H6='100'/></inputs><outputs><performanceParameters COTemp='1100' PE='0.4'/><fullAnalysis C2H4='50'/></outputs></spyroRun>" +
+        "<spyroRun result='OK'><inputs><operatingParameters STEAM='0.4' COTReached='1073'/><fullAnalysis C2H6='100'/></inputs><outputs><performanceParameters COTemp='1050'/><fullAnalysis C2H4='45'/></outputs></spyroRun>" +
+        "<spyroRun result='OK'><inputs><operatingParameters FLOWR='8'/><fullAnalysis C2H6='100'/></inputs></spyroRun></simulationResult>")).CreateNavigator().SelectSingleNode("simulationResult"));
+      Assert.Equal(1073.0, result.Runs[1].GetOperatingParam("COTReached"));
+      Assert.Equal(0.4, result.Runs[1].GetOperatingParam("STEAM"));
+      ScreeningParameters severity = new ScreeningParameters();
+      severity.Add("PE", new ScreeningParameter("PE") { MaxChecked = true, MaxValue = 0.3 });
+      Assert.Equal(new[] { false, true, true }, result.Runs.Select(r => r.IsValid(severity)));
     }
   }
 }

@@ -115,6 +115,9 @@ namespace BelneLia.Ethylene.Common.Tests
         Assert.Same(readLump, read.GetParentLumpByComponentName("b1"));
         Assert.True(read.GetComponentByName("B1").IsLumped);
         Assert.Equal(xml, WriteLumping());
+        // Component elements after the lumping section are not part of it.
+        ReadLumping("<study>" + xml.Substring(xml.IndexOf("<componentLumping")) + "<component name=\"XX\" isALump=\"False\"/></study>");
+        Assert.Equal(xml, WriteLumping());
 
         string unknownChild = xml.Replace("childComponent name=\"B1\"", "childComponent name=\"B9\"");
         Assert.Contains("'B9' for 'C4LUMP'", Assert.Throws<InvalidDataException>(() => ReadLumping(unknownChild)).Message);

@@ -17,11 +17,11 @@ namespace BelneLia.Ethylene.SpyroLink
   public class Spyro : IDisposable
   {
     /// <summary>
-    /// Static, so every instance shares one pair of handshake signals with its worker thread; two
-    /// instances running timed in-process calls at once would signal each other.
+    /// Each instance has its own pair of handshake signals with its worker thread, so two
+    /// instances running timed in-process calls do not signal each other.
     /// </summary>
-    internal static System.Threading.ManualResetEvent _readyToRun = new System.Threading.ManualResetEvent(false);
-    internal static System.Threading.ManualResetEvent _runFinished = new System.Threading.ManualResetEvent(false);
+    internal System.Threading.ManualResetEvent _readyToRun = new System.Threading.ManualResetEvent(false);
+    internal System.Threading.ManualResetEvent _runFinished = new System.Threading.ManualResetEvent(false);
 
     private IMessage _log;
     private bool _disposed;
@@ -337,6 +337,7 @@ namespace BelneLia.Ethylene.SpyroLink
             {
               _spyroWorkThread = new Thread(ExecuteThreadedSpyro);
               _spyroWorkThread.Name = Resources.ThreadName;
+              _spyroWorkThread.IsBackground = true;
               _readyToRun.Reset();
               _spyroWorkThread.Start();
             }
@@ -379,8 +380,8 @@ namespace BelneLia.Ethylene.SpyroLink
     }
 
     /// <summary>
-    /// Endless loop: each ready signal runs one simulation and signals finished; it ends only when
-    /// aborted.
+    /// Endless loop: each ready signal runs one simulation and signals finished; it ends when
+    /// aborted, or with the process, as a background thread.
     /// </summary>
     private void ExecuteThreadedSpyro()
     {

@@ -176,10 +176,10 @@ namespace BelneLia.Ethylene.Common
           break;
       }
       _unitId = reader.GetAttribute("unitId");
-      string toks1 = reader.GetAttribute("lowWarning");
+      string strLowWarning = reader.GetAttribute("lowWarning");
       // A missing warning limit keeps the sentinel double.MinValue or double.MaxValue, which
       // SimulationParam treats as unset.
-      _lowWarning = string.IsNullOrEmpty(toks1) ? double.MinValue : double.Parse(toks1, CultureInfo.InvariantCulture);
+      _lowWarning = string.IsNullOrEmpty(strLowWarning) ? double.MinValue : double.Parse(strLowWarning, CultureInfo.InvariantCulture);
       string strHighWarning = reader.GetAttribute("highWarning");
       _highWarning = string.IsNullOrEmpty(strHighWarning) ? double.MaxValue : double.Parse(strHighWarning, CultureInfo.InvariantCulture);
     }

@@ -362,7 +362,7 @@ namespace BelneLia.Ethylene.Common
                 SetSpyroInput("BP90", Units.Temperature.Spyro.External(pcr.Astm90BP));
                 // For naphtha, the 95% point is used as the end point only when it holds a real
                 // temperature above 273.15 K; otherwise the final boiling point is used.
-                if ((pinaType == PinaType.Naphtha) && (pcr.Astm95BP > 273.15))
+                if ((pinaType == PinaType.Naphtha) && (pcr.Astm95BP > Constants.C102_ZEROCELSIUSINKELVIN))
                 {
                     SetSpyroInput("FBP", Units.Temperature.Spyro.External(pcr.Astm95BP));
                 }

@@ -6,7 +6,7 @@ using System.Globalization;
 namespace BelneLia.Ethylene.Common
 {
     /// <summary>
-    /// Blend sets being an abstraction on top of <see cref="Blend"/>s, grouping
+    /// Blend sets being an abstraction on top of <see cref="FeedstockBlends">blends</see>, grouping
     /// feedstock types with their fractional and flowrate limits.
     /// </summary>
     public class BlendSet

@@ -99,7 +99,7 @@ namespace BelneLia.Ethylene.Common
         /// </summary>
         private const int FEEDSTOCK_SKIPPED = -5004;
 
-        /// <summary><see cref="SRSpyroSolver">Spyro solver</see> used to send and retrieve the variables to and from Spyro.</summary>
+        /// <summary><see cref="Spyro">Spyro solver</see> used to send and retrieve the variables to and from Spyro.</summary>
         private Spyro _spyro = null;
         /// <summary>Collection of <see cref="SpyroIOParam">definitions of inputs</see> to Spyro.</summary>
         private ICollection<SpyroIOParam> _inputList = null;
@@ -212,7 +212,7 @@ namespace BelneLia.Ethylene.Common
         /// <summary>
         /// Sets an input for the Spyro run using the specified key and value.
         /// </summary>
-        /// <param name="key">Input's key as defined in SpyroOutputs.xml.</param>
+        /// <param name="key">Input's key as defined in SpyroSpecification.xml.</param>
         /// <param name="value">Value</param>
         private void SetSpyroInput(string key, double value)
         {
@@ -226,7 +226,7 @@ namespace BelneLia.Ethylene.Common
         /// <summary>
         /// Gets the value of an output from the last Spyro run using the specified key.
         /// </summary>
-        /// <param name="key">Output's key as defined in SpyroOutputs.xml.</param>
+        /// <param name="key">Output's key as defined in SpyroSpecification.xml.</param>
         private double GetSpyroOutput(string key)
         {
             int id = ECSupport.GetIOValueByKey(_outputList, key);

@@ -1929,11 +1929,11 @@ namespace BelneLia.Ethylene.Common
                 string atEthyleneFB = Support.RelativeFile(ass, "ATEthyleneFurnaceBlock.dll");
                 string atRedirector = Support.RelativeFile(ass, "ATSpyroRedirector.dll");
                 string commonLib = Support.RelativeFile(ass, "CommonLib.dll");
-                string ateCommon = Support.RelativeFile(ass, "ATMaths1.dll");
+                string ateMaths = Support.RelativeFile(ass, "ATMaths1.dll");
                 string ateASDesc = Support.RelativeFile(ass, "SpyroSpecification.xml");
                 string folderSpycCaller = Path.Combine(folderName, "LanmeTiaSpyroCaller.exe");
                 string folderATCommonUI = Path.Combine(folderName, "ATCommonUI.dll");
-                string folderAnalyserUI = Path.Combine(folderName, "ATEthyleneCommon.dll");
+                string folderATEthyleneCommon = Path.Combine(folderName, "ATEthyleneCommon.dll");
                 string folderATEthyleneFB = Path.Combine(folderName, "ATEthyleneFurnaceBlock.dll");
                 string folderATRedirector = Path.Combine(folderName, "ATSpyroRedirector.dll");
                 string folderCommonLib = Path.Combine(folderName, "CommonLib.dll");
@@ -1942,11 +1942,11 @@ namespace BelneLia.Ethylene.Common
                 string folderLicence = Path.Combine(folderName, licFileName);
                 ECSupport.CopyFile(spycCaller, folderSpycCaller, true);
                 ECSupport.CopyFile(atCommonUI, folderATCommonUI, true);
-                ECSupport.CopyFile(atEthyleneCommon, folderAnalyserUI, true);
+                ECSupport.CopyFile(atEthyleneCommon, folderATEthyleneCommon, true);
                 ECSupport.CopyFile(atEthyleneFB, folderATEthyleneFB, true);
                 ECSupport.CopyFile(atRedirector, folderATRedirector, true);
                 ECSupport.CopyFile(commonLib, folderCommonLib, true);
-                ECSupport.CopyFile(ateCommon, folderATEMaths, true);
+                ECSupport.CopyFile(ateMaths, folderATEMaths, true);
                 ECSupport.CopyFile(ateASDesc, folderASDesc, true);
                 // Licence and geometry files are copied with overwrite false, so an existing copy
                 // in the folder is kept.

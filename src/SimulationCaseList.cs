@@ -16,8 +16,8 @@ namespace BelneLia.Ethylene.Common
             {
                 // The list is dirty as soon as any single case is dirty. An empty list is never
                 // dirty.
-                foreach (SimulationCase lo in this)
-                    if (lo.IsDirty)
+                foreach (SimulationCase simCase in this)
+                    if (simCase.IsDirty)
                         return true;
                 return false;
             }
@@ -25,8 +25,8 @@ namespace BelneLia.Ethylene.Common
             {
                 // Setting the flag pushes the same value to every case, for example to clear it
                 // after a save.
-                foreach (SimulationCase lo in this)
-                    lo.IsDirty = value;
+                foreach (SimulationCase simCase in this)
+                    simCase.IsDirty = value;
             }
         }
     }

@@ -607,15 +607,15 @@ namespace BelneLia.Ethylene.Common
 		{
 			if (String.IsNullOrEmpty(name))
 				return null;
-			foreach (BlendSet set1 in BlendSets)
-				if (string.Compare(name, set1.Name) == 0)
-					return set1;
+			foreach (BlendSet set in BlendSets)
+				if (string.Compare(name, set.Name) == 0)
+					return set;
 			if (add)
 			{
 				// name not found => create new set
-				BlendSet set2 = this.AddBlendSet();
-				set2.Name = name;
-				return set2;
+				BlendSet newSet = this.AddBlendSet();
+				newSet.Name = name;
+				return newSet;
 			}
 			return null;
 		}

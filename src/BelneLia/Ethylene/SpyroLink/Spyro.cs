@@ -426,7 +426,7 @@ namespace BelneLia.Ethylene.SpyroLink
 
           // The requested PINA targets are saved because the fit overwrites those inputs on each
           // trial.
-          _originalPina = (double[])(new double[] { pina1, pina2, pina3 }).Clone();
+          _originalPina = new double[] { pina1, pina2, pina3 };
 
           double GradientNormSquared = new RootN
           {

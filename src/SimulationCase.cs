@@ -94,7 +94,7 @@ namespace BelneLia.Ethylene.Common
 					} while (reader.ReadToNextSibling("input"));
 			}
 
-			// Customize parameters based on spyro version.
+			// Customize parameters based on the convergence mode.
 			// When in severity mode, use P/E based parameters.
 			foreach (SimulationParam param in _simulationParameters)
 				if (param.Key == "CONVAL")

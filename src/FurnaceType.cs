@@ -552,15 +552,15 @@ namespace BelneLia.Ethylene.Common
 		/// <returns></returns>
 		public static FurnaceType ReadFromXml ( XmlReader reader )
 		{
-			FurnaceType ftIssue = null;
+			FurnaceType furnaceType = null;
 
-			if ( reader == null ) return ftIssue;
+			if ( reader == null ) return furnaceType;
 
 			if ( reader.ReadState == ReadState.Initial ) reader.Read ();
 			reader.MoveToContent ();
 			if ( reader.NodeType != XmlNodeType.Element || reader.Name != "furnaceType" )
 			{
-				return ftIssue;
+				return furnaceType;
 			}
 
 
@@ -569,29 +569,29 @@ namespace BelneLia.Ethylene.Common
 
 			// An existing type with this name is updated in place; otherwise a new one is added to
 			// the global list.
-			ftIssue = ECSupport.GetFurnaceTypeByName ( furnaceTypeName );
-			if ( ftIssue == null )
+			furnaceType = ECSupport.GetFurnaceTypeByName ( furnaceTypeName );
+			if ( furnaceType == null )
 			{
-				ftIssue = new FurnaceType ();
-				ftIssue.Name = furnaceTypeName;
-				ECSupport.FurnaceTypeList.Add ( ftIssue );
+				furnaceType = new FurnaceType ();
+				furnaceType.Name = furnaceTypeName;
+				ECSupport.FurnaceTypeList.Add ( furnaceType );
 			}
 
-			ftIssue.Description = reader.GetAttribute ( "description" );
+			furnaceType.Description = reader.GetAttribute ( "description" );
 			// These four attributes are required: a missing one makes int.Parse or double.Parse
 			// throw.
-			ftIssue.SpyroId = int.Parse ( reader.GetAttribute ( "spyroID" ), CultureInfo.InvariantCulture );
-			ftIssue.NumberOfCoils = int.Parse ( reader.GetAttribute ( "numberOfCoils" ), CultureInfo.InvariantCulture );
+			furnaceType.SpyroId = int.Parse ( reader.GetAttribute ( "spyroID" ), CultureInfo.InvariantCulture );
+			furnaceType.NumberOfCoils = int.Parse ( reader.GetAttribute ( "numberOfCoils" ), CultureInfo.InvariantCulture );
 			// Set order matters because each setter clamps the other flow limits against values
 			// already stored.
-			ftIssue.MaxFlowrate = double.Parse ( reader.GetAttribute ( "defaultMaxFlowrate" ), CultureInfo.InvariantCulture );
-			ftIssue.MinFlowrate = double.Parse ( reader.GetAttribute ( "defaultMinFlowrate" ), CultureInfo.InvariantCulture );
-			ftIssue.EndOfLifeFlowrate = double.Parse ( reader.GetAttribute ( "defaultEOLFlowrate" ), CultureInfo.InvariantCulture );
+			furnaceType.MaxFlowrate = double.Parse ( reader.GetAttribute ( "defaultMaxFlowrate" ), CultureInfo.InvariantCulture );
+			furnaceType.MinFlowrate = double.Parse ( reader.GetAttribute ( "defaultMinFlowrate" ), CultureInfo.InvariantCulture );
+			furnaceType.EndOfLifeFlowrate = double.Parse ( reader.GetAttribute ( "defaultEOLFlowrate" ), CultureInfo.InvariantCulture );
 			// Older files may lack the steam and pressure limits, so fixed defaults fill them in.
-			ftIssue.MinSteamHC = double.Parse ( reader.GetAttribute ( "minSteamHC" ) ?? "0.30", CultureInfo.InvariantCulture );
-			ftIssue.MaxSteamHC = double.Parse ( reader.GetAttribute ( "maxSteamHC" ) ?? "0.60", CultureInfo.InvariantCulture );
-			ftIssue.MinOutletPressure = double.Parse ( reader.GetAttribute ( "minOutletPressure" ) ?? "2.5e6", CultureInfo.InvariantCulture );
-			ftIssue.MaxOutletPressure = double.Parse ( reader.GetAttribute ( "maxOutletPressure" ) ?? "3.0e6", CultureInfo.InvariantCulture );
+			furnaceType.MinSteamHC = double.Parse ( reader.GetAttribute ( "minSteamHC" ) ?? "0.30", CultureInfo.InvariantCulture );
+			furnaceType.MaxSteamHC = double.Parse ( reader.GetAttribute ( "maxSteamHC" ) ?? "0.60", CultureInfo.InvariantCulture );
+			furnaceType.MinOutletPressure = double.Parse ( reader.GetAttribute ( "minOutletPressure" ) ?? "2.5e6", CultureInfo.InvariantCulture );
+			furnaceType.MaxOutletPressure = double.Parse ( reader.GetAttribute ( "maxOutletPressure" ) ?? "3.0e6", CultureInfo.InvariantCulture );
 
 			// Might not have any cases, so check for this level as well
 			reader.Read ();
@@ -603,7 +603,7 @@ namespace BelneLia.Ethylene.Common
 			{
 				using ( XmlReader ftReader = reader.ReadSubtree () )
 				{
-					ECSupport.ReadFeedstocks ( ftReader, false, ftIssue );
+					ECSupport.ReadFeedstocks ( ftReader, false, furnaceType );
 				}
 				reader.Read ();
 				reader.MoveToContent ();
@@ -612,10 +612,10 @@ namespace BelneLia.Ethylene.Common
 			while ( reader.NodeType == XmlNodeType.Element && reader.Name == "simulationCase" )
 			{
 				string caseName = reader.GetAttribute ( "name" );
-				SimulationCase curCase = ftIssue.GetSimulationCaseByName ( caseName );
+				SimulationCase curCase = furnaceType.GetSimulationCaseByName ( caseName );
 				// A case name with no match makes a new case, so reading the same file twice
 				// updates rather than duplicates.
-				if ( curCase == null ) curCase = ftIssue.NewSimulationCase ();
+				if ( curCase == null ) curCase = furnaceType.NewSimulationCase ();
 
 				using ( XmlReader caseReader = reader.ReadSubtree () )
 				{
@@ -625,7 +625,7 @@ namespace BelneLia.Ethylene.Common
 				reader.MoveToContent ();
 			}
 
-			return ftIssue;
+			return furnaceType;
 		}
 
 

@@ -40,14 +40,14 @@ namespace BelneLia.Ethylene.Common
         /// 273.15 is the "not set" marker for every boiling point; Type and HasValidBoilingPoints
         /// treat a value at or below it as missing, so all eight points start unset.
         /// </summary>
-        private double _astmInitBP = 273.15;	
-		private double _astm10BP = 273.15;	
-		private double _astm30BP = 273.15;	
-		private double _astm50BP = 273.15;	
-		private double _astm70BP = 273.15;	
-		private double _astm90BP = 273.15;	
-		private double _astm95BP = 273.15;	
-		private double _astmFinalBP = 273.15;
+        private double _astmInitBP = Constants.C102_ZEROCELSIUSINKELVIN;	
+		private double _astm10BP = Constants.C102_ZEROCELSIUSINKELVIN;	
+		private double _astm30BP = Constants.C102_ZEROCELSIUSINKELVIN;	
+		private double _astm50BP = Constants.C102_ZEROCELSIUSINKELVIN;	
+		private double _astm70BP = Constants.C102_ZEROCELSIUSINKELVIN;	
+		private double _astm90BP = Constants.C102_ZEROCELSIUSINKELVIN;	
+		private double _astm95BP = Constants.C102_ZEROCELSIUSINKELVIN;	
+		private double _astmFinalBP = Constants.C102_ZEROCELSIUSINKELVIN;
         #endregion
         #endregion
 
@@ -180,8 +180,8 @@ namespace BelneLia.Ethylene.Common
                     // Naphtha needs a 95% or final point that is actually set (not 273.15) and
                     // below 453.15; if either is unset or higher the feed is WideBoiling. For
                     // example, a 95% point of 440 gives Naphtha even when the final point is 470.
-                    if (((_astm95BP != 273.15) && (_astm95BP < 453.15)) ||
-                        ((_astmFinalBP != 273.15) && (_astmFinalBP < 453.15)))
+                    if (((_astm95BP != Constants.C102_ZEROCELSIUSINKELVIN) && (_astm95BP < 453.15)) ||
+                        ((_astmFinalBP != Constants.C102_ZEROCELSIUSINKELVIN) && (_astmFinalBP < 453.15)))
                         type = PinaType.Naphtha;
                     else
                         type = PinaType.WideBoiling;
@@ -274,13 +274,13 @@ namespace BelneLia.Ethylene.Common
                     case 0:
                         // The initial and 50% points are required for every type; no other rule
                         // relaxes them.
-                        if (_astmInitBP <= 273.15)
+                        if (_astmInitBP <= Constants.C102_ZEROCELSIUSINKELVIN)
                             return false;
                         prevTemp = this._astmInitBP;
                         break;
 
                     case 1:
-                        if (_astm10BP <= 273.15)
+                        if (_astm10BP <= Constants.C102_ZEROCELSIUSINKELVIN)
                         {
                             // Only Naphtha may leave the 10%, 30%, 70% and 90% points unset.
                             if (type != PinaType.Naphtha)
@@ -297,7 +297,7 @@ namespace BelneLia.Ethylene.Common
                         break;
 
                     case 2:
-                        if (_astm30BP <= 273.15)
+                        if (_astm30BP <= Constants.C102_ZEROCELSIUSINKELVIN)
                         {
                             if (type != PinaType.Naphtha)
                                 return false;
@@ -311,7 +311,7 @@ namespace BelneLia.Ethylene.Common
                         break;
 
                     case 3:
-                        if (_astm50BP <= 273.15)
+                        if (_astm50BP <= Constants.C102_ZEROCELSIUSINKELVIN)
                             return false;
                         if (_astm50BP < prevTemp)
                             return false;
@@ -319,7 +319,7 @@ namespace BelneLia.Ethylene.Common
                         break;
 
                     case 4:
-                        if (_astm70BP <= 273.15)
+                        if (_astm70BP <= Constants.C102_ZEROCELSIUSINKELVIN)
                         {
                             if (type != PinaType.Naphtha)
                                 return false;
@@ -333,7 +333,7 @@ namespace BelneLia.Ethylene.Common
                         break;
 
                     case 5:
-                        if (_astm90BP <= 273.15)
+                        if (_astm90BP <= Constants.C102_ZEROCELSIUSINKELVIN)
                         {
                             if (type != PinaType.Naphtha)
                                 return false;
@@ -347,11 +347,11 @@ namespace BelneLia.Ethylene.Common
                         break;
 
                     case 6:
-                        if (_astm95BP <= 273.15)
+                        if (_astm95BP <= Constants.C102_ZEROCELSIUSINKELVIN)
                         {
                             // For Naphtha, the 95% point may be unset only if the final point is
                             // set; for other types an unset 95% point is allowed here.
-                            if ((type == PinaType.Naphtha) && (_astmFinalBP <= 273.15))
+                            if ((type == PinaType.Naphtha) && (_astmFinalBP <= Constants.C102_ZEROCELSIUSINKELVIN))
                                 return false;
                         }
                         else
@@ -363,16 +363,16 @@ namespace BelneLia.Ethylene.Common
                         break;
 
                     case 7:
-                        if (_astmFinalBP <= 273.15)
+                        if (_astmFinalBP <= Constants.C102_ZEROCELSIUSINKELVIN)
                         {
                             // An unset final point is accepted only for Naphtha, and only when the
                             // 95% point is set, so Naphtha always has at least one of the two
                             // endpoints.
-                            if ((type != PinaType.Naphtha) || (!(_astm95BP > 273.15)))
+                            if ((type != PinaType.Naphtha) || (!(_astm95BP > Constants.C102_ZEROCELSIUSINKELVIN)))
                                 return false;
                         }
                         else
-                            if (_astmFinalBP <= 273.15 || _astmFinalBP < prevTemp)
+                            if (_astmFinalBP <= Constants.C102_ZEROCELSIUSINKELVIN || _astmFinalBP < prevTemp)
                                 return false;
                         break;
                 }
@@ -406,8 +406,8 @@ namespace BelneLia.Ethylene.Common
                 {
                     // Values below 273.15 are clamped up to the "not set" marker, so any negative
                     // or sub-zero input counts as unset rather than being rejected.
-                    if (value < 273.15)
-                        _astmInitBP = 273.15;
+                    if (value < Constants.C102_ZEROCELSIUSINKELVIN)
+                        _astmInitBP = Constants.C102_ZEROCELSIUSINKELVIN;
                     else
                         _astmInitBP = value;
                     _isDirty = true;
@@ -422,8 +422,8 @@ namespace BelneLia.Ethylene.Common
             {
                 if (value != _astm10BP)
                 {
-                    if (value < 273.15)
-                        _astm10BP = 273.15;
+                    if (value < Constants.C102_ZEROCELSIUSINKELVIN)
+                        _astm10BP = Constants.C102_ZEROCELSIUSINKELVIN;
                     else
                         _astm10BP = value;
                     _isDirty = true;
@@ -438,8 +438,8 @@ namespace BelneLia.Ethylene.Common
             {
                 if (value != _astm30BP)
                 {
-                    if (value < 273.15)
-                        _astm30BP = 273.15;
+                    if (value < Constants.C102_ZEROCELSIUSINKELVIN)
+                        _astm30BP = Constants.C102_ZEROCELSIUSINKELVIN;
                     else
                         _astm30BP = value;
                     _isDirty = true;
@@ -454,8 +454,8 @@ namespace BelneLia.Ethylene.Common
             {
                 if (value != _astm50BP)
                 {
-                    if (value < 273.15)
-                        _astm50BP = 273.15;
+                    if (value < Constants.C102_ZEROCELSIUSINKELVIN)
+                        _astm50BP = Constants.C102_ZEROCELSIUSINKELVIN;
                     else
                         _astm50BP = value;
                     _isDirty = true;
@@ -470,8 +470,8 @@ namespace BelneLia.Ethylene.Common
             {
                 if (value != _astm70BP)
                 {
-                    if (value < 273.15)
-                        _astm70BP = 273.15;
+                    if (value < Constants.C102_ZEROCELSIUSINKELVIN)
+                        _astm70BP = Constants.C102_ZEROCELSIUSINKELVIN;
                     else
                         _astm70BP = value;
                     _isDirty = true;
@@ -486,8 +486,8 @@ namespace BelneLia.Ethylene.Common
             {
                 if (value != _astm90BP)
                 {
-                    if (value < 273.15)
-                        _astm90BP = 273.15;
+                    if (value < Constants.C102_ZEROCELSIUSINKELVIN)
+                        _astm90BP = Constants.C102_ZEROCELSIUSINKELVIN;
                     else
                         _astm90BP = value;
                     _isDirty = true;
@@ -502,8 +502,8 @@ namespace BelneLia.Ethylene.Common
             {
                 if (value != _astm95BP)
                 {
-                    if (value < 273.15)
-                        _astm95BP = 273.15;
+                    if (value < Constants.C102_ZEROCELSIUSINKELVIN)
+                        _astm95BP = Constants.C102_ZEROCELSIUSINKELVIN;
                     else
                         _astm95BP = value;
                     _isDirty = true;
@@ -518,8 +518,8 @@ namespace BelneLia.Ethylene.Common
             {
                 if (value != _astmFinalBP)
                 {
-                    if (value < 273.15)
-                        _astmFinalBP = 273.15;
+                    if (value < Constants.C102_ZEROCELSIUSINKELVIN)
+                        _astmFinalBP = Constants.C102_ZEROCELSIUSINKELVIN;
                     else
                         _astmFinalBP = value;
                     _isDirty = true;

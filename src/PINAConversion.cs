@@ -64,9 +64,9 @@ namespace BelneLia.Ethylene.Common
 
             // The correlations file is looked up in the executable's folder; a missing file throws
             // out of CheckPINA, which has no try block.
-            XPathDocument stackDocument = new XPathDocument(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), correlationsFile));
+            XPathDocument correlationsDocument = new XPathDocument(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), correlationsFile));
 
-            XPathNodeIterator allDataNodes = stackDocument.CreateNavigator().Select("//parameter");
+            XPathNodeIterator allDataNodes = correlationsDocument.CreateNavigator().Select("//parameter");
             while (allDataNodes.MoveNext())
             {
                 XPathNavigator node = allDataNodes.Current;
@@ -208,9 +208,9 @@ namespace BelneLia.Ethylene.Common
                     component.ComponentFraction = 0.0;
                 }
 
-                XPathDocument stackDocument = new XPathDocument(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), correlationsFile));
+                XPathDocument correlationsDocument = new XPathDocument(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), correlationsFile));
 
-                XPathNodeIterator allDataNodes = stackDocument.CreateNavigator().Select("//pinaCorrelation");
+                XPathNodeIterator allDataNodes = correlationsDocument.CreateNavigator().Select("//pinaCorrelation");
                 while (allDataNodes.MoveNext())
                 {
                     XPathNavigator node = allDataNodes.Current;

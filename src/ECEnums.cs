@@ -55,10 +55,10 @@ namespace BelneLia.Ethylene.Common
     }
 
     /// <summary>
-    /// CharacterisationType enum enumerates the ways the feedstock C#.NET is characterised
+    /// CharacterisationType enum enumerates the ways the feedstock components are characterised
     /// </summary>
     /// <remarks>
-    /// If C#.NET are Pina they are characterised as Pina, otherwise the feedstock C#.NET
+    /// If components are Pina they are characterised as Pina, otherwise the feedstock components
     /// are characterised as Paraffins, Naphthenes, Aromatics and Olefins
     /// </remarks>
     public enum CharacterisationType

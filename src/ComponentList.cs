@@ -172,8 +172,8 @@ namespace BelneLia.Ethylene.Common
 
         /// <summary>
         /// A lump name is rejected when it is empty, when another lump in LumpingList already uses
-        /// it, or when it is "INVC". The name match is ordinal and case-sensitive. currentComponent
-        /// is skipped so a lump can keep its own name while it is edited.
+        /// it, or when it is "INVC". The name match is case-sensitive, under the current culture.
+        /// currentComponent is skipped so a lump can keep its own name while it is edited.
         /// </summary>
         public static bool IsValidLumpName(string name, ComponentEntry currentComponent)
         {

@@ -105,18 +105,18 @@ namespace BelneLia.Ethylene.Common
         /// <summary>
         /// Returns NaN instead of throwing when the text can't be read.
         /// </summary>
-        public static double Parse(TextBox text)
+        public static double Parse(TextBox textBox)
         {
             double value;
-            if (TryParse(text, out value))
+            if (TryParse(textBox, out value))
                 return value;
             return double.NaN;
         }
 
-        public static double Parse(DataGridViewCell text)
+        public static double Parse(DataGridViewCell cell)
         {
             double value;
-            if (TryParse(text, out value))
+            if (TryParse(cell, out value))
                 return value;
             return double.NaN;
         }

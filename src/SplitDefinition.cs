@@ -129,10 +129,10 @@ namespace BelneLia.Ethylene.Common
       // read in split definition file
       XPathDocument doc = new XPathDocument(filename);
       XPathNavigator navi = doc.CreateNavigator();
-      XPathNavigator inputs = navi.SelectSingleNode("splitDefinitions");
-      if (inputs != null)
+      XPathNavigator definitions = navi.SelectSingleNode("splitDefinitions");
+      if (definitions != null)
       {
-        XPathNodeIterator it = inputs.Select("splitDefinition");
+        XPathNodeIterator it = definitions.Select("splitDefinition");
         while (it.MoveNext())
         {
           XPathNavigator splitDef = it.Current;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Xml;
+using BelneLia.Common.Library;
 
 namespace BelneLia.Ethylene.Common
 {
@@ -28,7 +29,7 @@ namespace BelneLia.Ethylene.Common
         /// The default maximum tube metal temperature is 1000 °C in Kelvin: 1000 + 273.15 = 1273.15
         /// K.
         /// </summary>
-        private double _maxTmt = 1000.0 + 273.15;
+        private double _maxTmt = 1000.0 + Constants.C102_ZEROCELSIUSINKELVIN;
         /// <summary>
         /// The default fired duty limits are in Watts: 5e6 W is 5 MW and 50e6 W is 50 MW.
         /// </summary>

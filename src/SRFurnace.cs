@@ -341,8 +341,8 @@ namespace BelneLia.Ethylene.Common
             {
                 // This needs a furnace type first; with _type null the setter throws a
                 // NullReferenceException.
-                RegressionDataSet type = _type.GetRegressionSetByName(value);
-                SetDefaultRegression(type);
+                RegressionDataSet regression = _type.GetRegressionSetByName(value);
+                SetDefaultRegression(regression);
             }
         }
 

@@ -293,9 +293,9 @@ namespace BelneLia.Ethylene.Common
                 // Invariant culture so the value parses back the same on any locale.
                 writer.WriteAttributeString("equivalence", Equivalence.ToString(CultureInfo.InvariantCulture));
 
-                foreach (FeedHeaderAllocation feedHeader in FeedHeaderAllocations)
+                foreach (FeedHeaderAllocation headerAlloc in FeedHeaderAllocations)
                 {
-                    feedHeader.WriteToXml(writer);
+                    headerAlloc.WriteToXml(writer);
                 }
             }
             finally
@@ -345,13 +345,13 @@ namespace BelneLia.Ethylene.Common
                 {
                     string feedHeaderName = reader.GetAttribute("feedHeader");
                     double alloc = Double.Parse(reader.GetAttribute("allocation"), CultureInfo.InvariantCulture);
-                    foreach (FeedHeaderAllocation header in FeedHeaderAllocations)
+                    foreach (FeedHeaderAllocation headerAlloc in FeedHeaderAllocations)
                     {
                         // Case-insensitive name match, so names that differ only in case map to
                         // one header.
-                        if (string.Compare(header.FeedHeader.Name, feedHeaderName, true, CultureInfo.InvariantCulture) == 0)
+                        if (string.Compare(headerAlloc.FeedHeader.Name, feedHeaderName, true, CultureInfo.InvariantCulture) == 0)
                         {
-                            header.Allocation = alloc;
+                            headerAlloc.Allocation = alloc;
                             break;
                         }
                     }

@@ -202,13 +202,13 @@ namespace BelneLia.Ethylene.Common
         /// <returns></returns>
         public FeedStreamAllocation GetFeedStreamAllocObj(FeedStream feedStream)
         {
-            foreach (FeedStreamAllocation feedstream in FeedStreamAllocations)
+            foreach (FeedStreamAllocation feedStreamAllocation in FeedStreamAllocations)
             {
                 // Matched by stream object identity via Equals, so two streams with the same name
                 // stay separate.
-                if (feedstream.FeedStream.Equals(feedStream))
+                if (feedStreamAllocation.FeedStream.Equals(feedStream))
                 {
-                    return feedstream;
+                    return feedStreamAllocation;
                 }
             }
             // did not exit in this furnace,  so create a new one.
@@ -254,9 +254,9 @@ namespace BelneLia.Ethylene.Common
         /// </summary>
         public bool IsFeedstreamPresent(FeedStream feedStream)
         {
-            foreach (FeedStreamAllocation feedstream in FeedStreamAllocations)
+            foreach (FeedStreamAllocation feedStreamAllocation in FeedStreamAllocations)
             {
-                if (feedstream.FeedStream.Equals(feedStream))
+                if (feedStreamAllocation.FeedStream.Equals(feedStream))
                 {
                     return true;
                 }
@@ -332,14 +332,14 @@ namespace BelneLia.Ethylene.Common
                     // A missing locked attribute is read as locked.
                     bool locked = bool.Parse(reader.GetAttribute("locked") ?? "True");
                     // set the value
-                    foreach (FeedStreamAllocation feedstream in FeedStreamAllocations)
+                    foreach (FeedStreamAllocation feedStreamAllocation in FeedStreamAllocations)
                     {
                         // Allocations in the file for streams this furnace does not have are
                         // ignored.
-                        if (string.Compare(feedstream.FeedStream.Name, feedstreamName, true, CultureInfo.InvariantCulture) == 0)
+                        if (string.Compare(feedStreamAllocation.FeedStream.Name, feedstreamName, true, CultureInfo.InvariantCulture) == 0)
                         {
-                            feedstream.Allocation = allocation;
-                            feedstream.IsLocked = locked;
+                            feedStreamAllocation.Allocation = allocation;
+                            feedStreamAllocation.IsLocked = locked;
                             break;
                         }
                     }

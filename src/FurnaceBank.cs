@@ -717,27 +717,27 @@ namespace BelneLia.Ethylene.Common
             }        
                 
             int count = Furnaces.Count;
-            int furnaceIndex = 0;
+            int index = 0;
             while (reader.NodeType == XmlNodeType.Element && reader.Name == "furnace")
             {
                 // use the next furnace
                 SRFurnace srFurnace = null;
-                if (furnaceIndex < count)
+                if (index < count)
                 {
-                    srFurnace = Furnaces[furnaceIndex];
+                    srFurnace = Furnaces[index];
                 }
                 // if there are not enough furnaces available create a new one
                 else
                 {
                     srFurnace = new SRFurnace();
                 }
-                ++furnaceIndex;
+                ++index;
                 XmlReader subtree = reader.ReadSubtree();
                 try
                 {
                     srFurnace.ReadFromXml(subtree);
                     // add the created furnace
-                    if (furnaceIndex > count)
+                    if (index > count)
                     {
                         // New furnaces go through AddFurnace, so they also join the existing
                         // line-ups and connections.
@@ -755,7 +755,7 @@ namespace BelneLia.Ethylene.Common
             }
 
             // remove surplus furnaces
-            for (; Furnaces.Count > furnaceIndex; RemoveFurnace(Furnaces[Furnaces.Count - 1])) { }
+            for (; Furnaces.Count > index; RemoveFurnace(Furnaces[Furnaces.Count - 1])) { }
 
             // deal with the feed headers - they must exist before attachments reference them by name
             List<string> loopbreakers = new List<string>(new string[] { "feedstream", "lineUp" });
@@ -769,26 +769,26 @@ namespace BelneLia.Ethylene.Common
             }
 
             count = FeedHeaders.Count;
-            // furnaceIndex is reused here as the header position counter.
-            furnaceIndex = 0;
+            // index is reused here as the header position counter.
+            index = 0;
             while (reader.NodeType == XmlNodeType.Element && reader.Name == "feedHeader")
             {
                 FeedHeader fh = null;
-                if (furnaceIndex < count)
+                if (index < count)
                 {
-                    fh = FeedHeaders[furnaceIndex];
+                    fh = FeedHeaders[index];
                 }
                 else
                 {
                     fh = new FeedHeader();
                 }
-                ++furnaceIndex;
+                ++index;
                 XmlReader subtree = reader.ReadSubtree();
                 try
                 {
                     fh.ReadFromXml(subtree);
                     // add any header that we don't have to the list
-                    if (furnaceIndex > count)
+                    if (index > count)
                     {
                         AddFeedHeader(fh);
                     }
@@ -802,7 +802,7 @@ namespace BelneLia.Ethylene.Common
             }
 
             // remove surplus headers
-            for (; FeedHeaders.Count > furnaceIndex; RemoveFeedHeader(FeedHeaders[FeedHeaders.Count - 1])) { }
+            for (; FeedHeaders.Count > index; RemoveFeedHeader(FeedHeaders[FeedHeaders.Count - 1])) { }
 
             // deal with the feedstreams - they might refer to the feedheaders
             loopbreakers.Remove("feedstream");
@@ -814,19 +814,19 @@ namespace BelneLia.Ethylene.Common
             }
             
             count = FeedStreams.Count;
-            furnaceIndex = 0;
+            index = 0;
             while (reader.NodeType == XmlNodeType.Element && reader.Name == "feedstream")
             {
                 FeedStream feedstream = null;
-                if (furnaceIndex < count)
+                if (index < count)
                 {
-                    feedstream = FeedStreams[furnaceIndex];
+                    feedstream = FeedStreams[index];
                 }
                 else
                 {
                     feedstream = new FeedStream();
                 }
-                ++furnaceIndex;
+                ++index;
                 XmlReader subtree = reader.ReadSubtree();
                 try
                 {
@@ -834,7 +834,7 @@ namespace BelneLia.Ethylene.Common
                     // needs the headers read first.
                     feedstream.ReadFromXml(subtree, this);
                     // add any feedstream that we don't have to the list
-                    if (furnaceIndex > count)
+                    if (index > count)
                     {
                         AddFeedStream(feedstream);
                     }
@@ -848,7 +848,7 @@ namespace BelneLia.Ethylene.Common
             }
 
             // remove surplus feedstreams
-            for (; FeedStreams.Count > furnaceIndex; RemoveFeedStream(FeedStreams[FeedStreams.Count - 1])) { }
+            for (; FeedStreams.Count > index; RemoveFeedStream(FeedStreams[FeedStreams.Count - 1])) { }
 
             // must have at least one lineup - and the firstone is expected to be the default
             if (reader.Name != "lineUp")
@@ -857,13 +857,13 @@ namespace BelneLia.Ethylene.Common
             }
             
             count = LineUps.Count;
-            furnaceIndex = 0;
+            index = 0;
             while (reader.NodeType == XmlNodeType.Element && reader.Name == "lineUp")
             {
                 LineUp lineUp = null;
-                if (furnaceIndex < count)
+                if (index < count)
                 {
-                    lineUp = LineUps[furnaceIndex];
+                    lineUp = LineUps[index];
                 }
                 else
                 {
@@ -871,7 +871,7 @@ namespace BelneLia.Ethylene.Common
                     // is applied.
                     lineUp = AddNewLineUp();
                 }
-                ++furnaceIndex;
+                ++index;
                 XmlReader subtree = reader.ReadSubtree();
                 try
                 {
@@ -886,7 +886,7 @@ namespace BelneLia.Ethylene.Common
             }
 
             // remove surplus lineups
-            for (; LineUps.Count > furnaceIndex; LineUps.RemoveAt(LineUps.Count - 1)) { }
+            for (; LineUps.Count > index; LineUps.RemoveAt(LineUps.Count - 1)) { }
 
             // we will continue, even if we can't find a furnaceHeaderConnection
             if (reader.Name != "FurnaceHeaderConnection")

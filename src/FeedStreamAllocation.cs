@@ -110,8 +110,8 @@ namespace BelneLia.Ethylene.Common
             {
                 writer.WriteAttributeString("feedstream", this._feedStream.Name);
                 writer.WriteAttributeString("allocation", this._allocation.ToString(CultureInfo.InvariantCulture));
-                // The lock flag is written with culture-sensitive bool.ToString, unlike the
-                // allocation, which uses the invariant culture.
+                // The lock flag is written with bool.ToString, which gives True or False in any
+                // culture.
                 writer.WriteAttributeString("locked", this._isLocked.ToString());
             }
             finally

@@ -1206,8 +1206,8 @@ namespace BelneLia.Ethylene.Common
 			// Only the literal value "__custom__" (case-insensitive) turns off the standard
 			// sequence. A missing or any other value turns it on. ExportWeightsToXml writes it
 			// when the sequence is not standard.
-			string standardSequence = (reader.GetAttribute("sequence") ?? "").ToLowerInvariant();
-			if (standardSequence == "__custom__")
+			string sequence = (reader.GetAttribute("sequence") ?? "").ToLowerInvariant();
+			if (sequence == "__custom__")
 			{
 				_standardSequence = false;
 			}

@@ -428,7 +428,7 @@ namespace BelneLia.Ethylene.SpyroLink
           // trial.
           _originalPina = new double[] { pina1, pina2, pina3 };
 
-          double GradientNormSquared = new RootN
+          double residual = new RootN
           {
             Tolerance = 1.0E-3,
             IterationLimit = 200
@@ -438,15 +438,15 @@ namespace BelneLia.Ethylene.SpyroLink
           // error -200, above 0.1 warning 200.
           if (ReturnCode == 0)
           {
-            _log.Log(MessageType.Debug, string.Format(System.Globalization.CultureInfo.CurrentCulture, "Wide boiling point convergence completed ({0:N2})", GradientNormSquared));
-            if (GradientNormSquared > 1)
+            _log.Log(MessageType.Debug, string.Format(System.Globalization.CultureInfo.CurrentCulture, "Wide boiling point convergence completed ({0:N2})", residual));
+            if (residual > 1)
             {
               _returnCode = -200;
               _log.Log(MessageType.Error,
                     string.Format(System.Globalization.CultureInfo.CurrentCulture,
                                   Resources.SpryoFailed, _returnCode, ReturnMessage));
             }
-            else if (GradientNormSquared > 0.1)
+            else if (residual > 0.1)
             {
               _returnCode = 200;
               _log.Log(MessageType.Warn, string.Format(System.Globalization.CultureInfo.CurrentCulture,
@@ -517,22 +517,22 @@ namespace BelneLia.Ethylene.SpyroLink
         Dictionary<ComponentType, double> componentGroups = _wideBoilingFeed.ComponentGroups;
         // Aromatic target is whatever the three saved values leave out of 100, for example 100 -
         // (30+25+20) = 25.
-        double gradientNormSquared = Math.Pow(componentGroups[ComponentType.Paraffin] - _originalPina[0], 2) +
+        double residual = Math.Pow(componentGroups[ComponentType.Paraffin] - _originalPina[0], 2) +
                                         Math.Pow(componentGroups[ComponentType.Isoparaffin] - _originalPina[1], 2) +
                                         Math.Pow(componentGroups[ComponentType.Naphthenic] - _originalPina[2], 2) +
                                         Math.Pow(componentGroups[ComponentType.Aromatic] -
                                           (100.0 - (_originalPina[0] + _originalPina[1] + _originalPina[2])), 2);
         // Root-mean-square over four groups: errors 1, 1, 1, 1 give sqrt(4/4) = 1.
-        gradientNormSquared = Math.Sqrt(gradientNormSquared / 4.0);
+        residual = Math.Sqrt(residual / 4.0);
 
         // A NaN would stall the minimiser, so it is replaced with a large value.
-        if (double.IsNaN(gradientNormSquared))
+        if (double.IsNaN(residual))
         {
           rv = 1.0E6;
         }
         else
         {
-          rv = gradientNormSquared;
+          rv = residual;
         }
       }
       else

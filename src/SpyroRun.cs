@@ -44,11 +44,11 @@ namespace BelneLia.Ethylene.Common
         return;
 
       // Store the operating params
-      List<string> allDependentKeys = run.SimulationResult.OperatingParams;
-      if (allDependentKeys != null)
+      List<string> operatingParams = run.SimulationResult.OperatingParams;
+      if (operatingParams != null)
       {
         StringBuilder sb = new StringBuilder();
-        foreach (string key in allDependentKeys)
+        foreach (string key in operatingParams)
         {
           // Entries are joined as "key = value; key = value", with no separator before the first.
           if (sb.Length > 0)

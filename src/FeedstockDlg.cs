@@ -46,7 +46,7 @@ namespace BelneLia.Ethylene.Common
         /// </summary>
         private double GetDisplayTemp(double internalTemp)
         {
-            if (internalTemp <= 273.15)
+            if (internalTemp <= Constants.C102_ZEROCELSIUSINKELVIN)
                 return 0;
             else
                 return Units.Temperature.Display.External(internalTemp);
@@ -419,7 +419,7 @@ namespace BelneLia.Ethylene.Common
             // Rows whose temperature is at or below 273.15 internal units count as "not entered".
             // This loop skips leading unset rows and stops at index 7, so i always stays a valid
             // row even when every row is unset.
-            while (Units.Temperature.Display.Internal(Convert.ToDouble(dgvBPCurve[1, i].Value, System.Globalization.CultureInfo.CurrentCulture)) <= 273.15 && i < 7)
+            while (Units.Temperature.Display.Internal(Convert.ToDouble(dgvBPCurve[1, i].Value, System.Globalization.CultureInfo.CurrentCulture)) <= Constants.C102_ZEROCELSIUSINKELVIN && i < 7)
             {
                 dgvBPCurve[1, i].Style.ForeColor = dgvBPCurve.DefaultCellStyle.ForeColor;
                 dgvBPCurve[1, i].Style.SelectionForeColor = dgvBPCurve.DefaultCellStyle.SelectionForeColor;
@@ -437,7 +437,7 @@ namespace BelneLia.Ethylene.Common
                 double values = Units.Temperature.Display.Internal(Convert.ToDouble(dgvBPCurve[1, j].Value, System.Globalization.CultureInfo.CurrentCulture));
                 double last = Units.Temperature.Display.Internal(Convert.ToDouble(dgvBPCurve[1, i].Value, System.Globalization.CultureInfo.CurrentCulture));
 
-                if (values > 273.15)
+                if (values > Constants.C102_ZEROCELSIUSINKELVIN)
                 {
                     if (values <= last)
                     {
@@ -488,7 +488,7 @@ namespace BelneLia.Ethylene.Common
             {
                 // An unparseable or at-or-below-273.15 boiling point is stored as 0, which the
                 // rest of the dialog treats as "not entered".
-                if (Units.Temperature.Display.Internal(Convert.ToDouble(dgvBPCurve[1, e.RowIndex].Value, System.Globalization.CultureInfo.CurrentCulture)) <= 273.15)
+                if (Units.Temperature.Display.Internal(Convert.ToDouble(dgvBPCurve[1, e.RowIndex].Value, System.Globalization.CultureInfo.CurrentCulture)) <= Constants.C102_ZEROCELSIUSINKELVIN)
                 {
                     dgvBPCurve[1, e.RowIndex].Value = 0;
                 }

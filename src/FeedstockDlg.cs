@@ -98,7 +98,7 @@ namespace BelneLia.Ethylene.Common
                 dgvPinaAnalysis[1, 7].Value = _feedstock.PinaAnalysis.SulphurContent;
 
                 Font defaultFont = dgvBPCurve.DefaultCellStyle.Font;
-                ((DataGridViewCell)dgvPinaAnalysis[0, 4]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                dgvPinaAnalysis[0, 4].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
 
                 foreach (ComponentEntry component in _fullCharacterisation.Composition)
                 {
@@ -208,51 +208,51 @@ namespace BelneLia.Ethylene.Common
             switch (type)
             {
                 case PinaType.Naphtha:
-                    ((DataGridViewCell)dgvBPCurve[0, 0]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
-                    ((DataGridViewCell)dgvBPCurve[0, 1]).Style.Font = defaultFont;
-                    ((DataGridViewCell)dgvBPCurve[0, 2]).Style.Font = defaultFont;
-                    ((DataGridViewCell)dgvBPCurve[0, 3]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
-                    ((DataGridViewCell)dgvBPCurve[0, 4]).Style.Font = defaultFont;
-                    ((DataGridViewCell)dgvBPCurve[0, 5]).Style.Font = defaultFont;
-                    ((DataGridViewCell)dgvBPCurve[0, 6]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold | FontStyle.Italic);
-                    ((DataGridViewCell)dgvBPCurve[0, 7]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold | FontStyle.Italic);
+                    dgvBPCurve[0, 0].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvBPCurve[0, 1].Style.Font = defaultFont;
+                    dgvBPCurve[0, 2].Style.Font = defaultFont;
+                    dgvBPCurve[0, 3].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvBPCurve[0, 4].Style.Font = defaultFont;
+                    dgvBPCurve[0, 5].Style.Font = defaultFont;
+                    dgvBPCurve[0, 6].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold | FontStyle.Italic);
+                    dgvBPCurve[0, 7].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold | FontStyle.Italic);
 
-                    ((DataGridViewCell)dgvPinaAnalysis[0, 0]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
-                    ((DataGridViewCell)dgvPinaAnalysis[0, 1]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
-                    ((DataGridViewCell)dgvPinaAnalysis[0, 2]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
-                    ((DataGridViewCell)dgvPinaAnalysis[0, 3]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvPinaAnalysis[0, 0].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvPinaAnalysis[0, 1].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvPinaAnalysis[0, 2].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvPinaAnalysis[0, 3].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
                     break;
 
                 case PinaType.GasOil:
-                    ((DataGridViewCell)dgvBPCurve[0, 0]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
-                    ((DataGridViewCell)dgvBPCurve[0, 1]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
-                    ((DataGridViewCell)dgvBPCurve[0, 2]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
-                    ((DataGridViewCell)dgvBPCurve[0, 3]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
-                    ((DataGridViewCell)dgvBPCurve[0, 4]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
-                    ((DataGridViewCell)dgvBPCurve[0, 5]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
-                    ((DataGridViewCell)dgvBPCurve[0, 6]).Style.Font = defaultFont;
-                    ((DataGridViewCell)dgvBPCurve[0, 7]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvBPCurve[0, 0].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvBPCurve[0, 1].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvBPCurve[0, 2].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvBPCurve[0, 3].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvBPCurve[0, 4].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvBPCurve[0, 5].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvBPCurve[0, 6].Style.Font = defaultFont;
+                    dgvBPCurve[0, 7].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
 
-                    ((DataGridViewCell)dgvPinaAnalysis[0, 0]).Style.Font = defaultFont;
-                    ((DataGridViewCell)dgvPinaAnalysis[0, 1]).Style.Font = defaultFont;
-                    ((DataGridViewCell)dgvPinaAnalysis[0, 2]).Style.Font = defaultFont;
-                    ((DataGridViewCell)dgvPinaAnalysis[0, 3]).Style.Font = defaultFont;
+                    dgvPinaAnalysis[0, 0].Style.Font = defaultFont;
+                    dgvPinaAnalysis[0, 1].Style.Font = defaultFont;
+                    dgvPinaAnalysis[0, 2].Style.Font = defaultFont;
+                    dgvPinaAnalysis[0, 3].Style.Font = defaultFont;
                     break;
 
                 default:
-                    ((DataGridViewCell)dgvBPCurve[0, 0]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
-                    ((DataGridViewCell)dgvBPCurve[0, 1]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
-                    ((DataGridViewCell)dgvBPCurve[0, 2]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
-                    ((DataGridViewCell)dgvBPCurve[0, 3]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
-                    ((DataGridViewCell)dgvBPCurve[0, 4]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
-                    ((DataGridViewCell)dgvBPCurve[0, 5]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
-                    ((DataGridViewCell)dgvBPCurve[0, 6]).Style.Font = defaultFont;
-                    ((DataGridViewCell)dgvBPCurve[0, 7]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvBPCurve[0, 0].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvBPCurve[0, 1].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvBPCurve[0, 2].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvBPCurve[0, 3].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvBPCurve[0, 4].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvBPCurve[0, 5].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvBPCurve[0, 6].Style.Font = defaultFont;
+                    dgvBPCurve[0, 7].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
 
-                    ((DataGridViewCell)dgvPinaAnalysis[0, 0]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
-                    ((DataGridViewCell)dgvPinaAnalysis[0, 1]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
-                    ((DataGridViewCell)dgvPinaAnalysis[0, 2]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
-                    ((DataGridViewCell)dgvPinaAnalysis[0, 3]).Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvPinaAnalysis[0, 0].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvPinaAnalysis[0, 1].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvPinaAnalysis[0, 2].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
+                    dgvPinaAnalysis[0, 3].Style.Font = new Font(defaultFont, defaultFont.Style | FontStyle.Bold);
                     break;
             }
         }
@@ -470,15 +470,15 @@ namespace BelneLia.Ethylene.Common
             // usually takes the remainder.
             if ((sum != 0) && (Math.Abs(100 - sum) > 10e-6))
             {
-                ((DataGridViewCell)dgvPinaAnalysis[1, 3]).Style.ForeColor = Color.Red;
-                ((DataGridViewCell)dgvPinaAnalysis[1, 3]).Style.SelectionForeColor = Color.Red;
+                dgvPinaAnalysis[1, 3].Style.ForeColor = Color.Red;
+                dgvPinaAnalysis[1, 3].Style.SelectionForeColor = Color.Red;
 
                 throw new ArithmeticException(Properties.Resources.InvalidPina);
             }
             else
             {
-                ((DataGridViewCell)dgvPinaAnalysis[1, 3]).Style.ForeColor = dgvPinaAnalysis.DefaultCellStyle.ForeColor;
-                ((DataGridViewCell)dgvPinaAnalysis[1, 3]).Style.SelectionForeColor = dgvPinaAnalysis.DefaultCellStyle.SelectionForeColor;
+                dgvPinaAnalysis[1, 3].Style.ForeColor = dgvPinaAnalysis.DefaultCellStyle.ForeColor;
+                dgvPinaAnalysis[1, 3].Style.SelectionForeColor = dgvPinaAnalysis.DefaultCellStyle.SelectionForeColor;
             }
         }
 

@@ -434,12 +434,12 @@ namespace BelneLia.Ethylene.Common
             j = i + 1;
             while (j <= 7)
             {
-                double values = Units.Temperature.Display.Internal(Convert.ToDouble(dgvBPCurve[1, j].Value, System.Globalization.CultureInfo.CurrentCulture));
+                double current = Units.Temperature.Display.Internal(Convert.ToDouble(dgvBPCurve[1, j].Value, System.Globalization.CultureInfo.CurrentCulture));
                 double last = Units.Temperature.Display.Internal(Convert.ToDouble(dgvBPCurve[1, i].Value, System.Globalization.CultureInfo.CurrentCulture));
 
-                if (values > Constants.C102_ZEROCELSIUSINKELVIN)
+                if (current > Constants.C102_ZEROCELSIUSINKELVIN)
                 {
-                    if (values <= last)
+                    if (current <= last)
                     {
                         dgvBPCurve[1, j].Style.ForeColor = Color.Red;
                         dgvBPCurve[1, j].Style.SelectionForeColor = Color.Red;
